@@ -1278,8 +1278,8 @@ namespace MCD200Report.ViewModel
                 // Marker boxes are one thirtieth of the visible Y height, above the upper limit or
                 // below the lower one. If the box would leave the view it is moved inside the
                 // opposite edge.
-                var dy = (outOfRange.Type == RangeType.Max ? 1 : -1) * (YMax - YMin) / 30;
-                var yb = (outOfRange.Type == RangeType.Max ? max : min) + dy / 5;
+                var dy = (outOfRange.Type == OutOfRangeType.Above ? 1 : -1) * (YMax - YMin) / 30;
+                var yb = (outOfRange.Type == OutOfRangeType.Above ? max : min) + dy / 5;
 
                 if (YMax < yb)
                 {

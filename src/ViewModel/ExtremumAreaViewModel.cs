@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GalaSoft.MvvmLight.Messaging;
-using MCD200Report.Archives;
 using MCD200Report.Model;
 using MCD200Report.Service;
 using MCD200Report.ViewModel.Base;
@@ -147,7 +146,7 @@ namespace MCD200Report.ViewModel
 			    string format;
 				if (ch != null)
 				{
-				    format = ch.TypeValue == TypeChannelValue.VFloat ? FloatMask : IntMask; 
+				    format = ch.TypeValue == TypeChannelValue.Float ? FloatMask : IntMask; 
 					timeMin[idx] = ch.Extremum.XLabelAtMinValue;
 					timeMax[idx] = ch.Extremum.XLabelAtMaxValue;
 				    min[idx] = (Double.IsNaN(ch.Extremum.MinValue) ? String.Empty : ch.Extremum.MinValue.ToString(format));

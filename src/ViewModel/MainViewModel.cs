@@ -30,7 +30,6 @@ using System.Threading;
 using Xceed.Wpf.Toolkit;
 using Infralution.Localization.Wpf;
 using System.ComponentModel;
-using MCD200Report.Resources.Language;
 using System.Threading.Tasks;
 
 namespace MCD200Report.ViewModel

@@ -10,7 +10,6 @@ using System.Windows.Controls;
 using System.Globalization;
 using System.Text.RegularExpressions;
 using MCD200Report.ViewModel.Events;
-using MCD200Report.ViewModel.Errors;
 using GalaSoft.MvvmLight.Messaging;
 using MCD200Report.ViewModel.Notification;
 using MCD200Report.Resources;
@@ -38,6 +37,8 @@ namespace MCD200Report.ViewModel
         private double _lowerBoundary;
         private double _upperBoundary;
         private bool _rangeNotFoundMesssageVisible;
+        private int _channelIndex;
+        private StyleItemViewModel _lineAreaViewModel = new StyleItemViewModel();
 
         /// <summary>
         /// Конструктор класса.
@@ -96,6 +97,19 @@ namespace MCD200Report.ViewModel
                 RaisePropertyChanged("Max");
                 RaisePropertyChanged("ShowOnGraph");
                 RaisePropertyChanged("Ranges");
+            }
+        }
+
+        public StyleItemViewModel LineAreaViewModel { get { return _lineAreaViewModel; } }
+
+        public int ChannelIndex
+        {
+            get { return _channelIndex; }
+            set
+            {
+                _channelIndex = value;
+                Channel = Channels[value];
+                RaisePropertyChanged("ChannelIndex");
             }
         }
 
@@ -251,6 +265,47 @@ namespace MCD200Report.ViewModel
                 }
             }
         }
+
+        /// <summary>
+        /// Two pairs: the data's min and max over the selected range, then the raw boundaries
+        /// themselves. With no channel the first pair is 0 and 0. If no value is present it holds
+        /// Single.MaxValue and Single.MinValue.
+        /// </summary>
+        public List<yValue> yValuesSource { get {
+            var yMaxValue = 0f;
+            var yMinValue = 0f;
+            var tempMin = Single.MaxValue;
+            var tempMax = Single.MinValue;
+
+            var model = Channel;
+            if (model != null)
+            {
+                var archives = _project.Archives.SelectMany(a => a.Channels).ToList();
+                
+                var tempValues = archives.Where(ch => model != null && ch.Guid == model.Guid).SelectMany(ch => ch.Values).ToList();
+
+                // When the boundaries are equal, all values are used.
+                if (Math.Abs(LeftBoundary - RightBoundary) > Double.Epsilon)
+                {
+                    tempValues =
+                        tempValues.Where((v, i) => i >= LeftBoundary && i <= RightBoundary).OrderBy(i => i.Value).ToList();
+                }
+            
+                foreach (var value in tempValues)
+                {
+                    if (value.Value == null) continue;
+                    if (value.Value < tempMin) tempMin = value.Value ?? 0;
+                    if (tempMax < value.Value) tempMax = value.Value ?? 0;
+                }
+                yMaxValue = tempMax;
+                yMinValue = tempMin;
+            }
+            
+                return new List<yValue>
+                           {
+                               new yValue{ yMinValue = yMinValue, yMaxValue = yMaxValue },
+                               new yValue{ yMinValue = LeftBoundary, yMaxValue = RightBoundary }
+                           }; } }
 
         /// <summary>
         /// Левая граница заданного интервала.
@@ -422,8 +477,8 @@ namespace MCD200Report.ViewModel
                                     if (xIndexAtStart <= xIndexAtEnd)
                                     {
                                         // Type follows the last out-of-limits value: below the
-                                        // lower limit is Low, anything else High. Every run is
-                                        // High when the lower limit is empty, because NaN compares
+                                        // lower limit is Below, anything else Above. Every run is
+                                        // Above when the lower limit is empty, because NaN compares
                                         // false.
                                         ranges.Add(new OutOfRange
                                        {
@@ -432,7 +487,7 @@ namespace MCD200Report.ViewModel
                                            XLabelAtEnd = xLabelAtEnd,
                                            XIndexAtStart = xIndexAtStart,
                                            XIndexAtEnd = xIndexAtEnd,
-                                           Type = prevValue < boundaryMin ? OutOfRangeType.Low : OutOfRangeType.High
+                                           Type = prevValue < boundaryMin ? OutOfRangeType.Below : OutOfRangeType.Above
                                        });
                                         numberRange++;
                                     }                                    
@@ -473,6 +528,10 @@ namespace MCD200Report.ViewModel
             RaisePropertyChanged("Maximum");
             RaisePropertyChanged("DoubleRangeChecker");
             RaisePropertyChanged("RangeNotFoundMesssageVisible");
+        }
+
+        public void UpdateMinmax()
+        {
         }
 
         /// <summary>

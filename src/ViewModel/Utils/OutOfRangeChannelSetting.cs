@@ -13,7 +13,7 @@ namespace MCD200Report.ViewModel.Utils
 		#region Fields
 		private string _min;
 		private string _max;
-		private List<Model.OutOfRange> _ranges = new List<Model.OutOfRange>();
+		private List<OutOfRange> _ranges = new List<OutOfRange>();
 
 		#endregion
 
@@ -47,7 +47,7 @@ namespace MCD200Report.ViewModel.Utils
 
 		public Boolean ShowOnGraph { get; set; }
 
-		public List<Model.OutOfRange> Ranges
+		public List<OutOfRange> Ranges
 		{
 			get { return _ranges; }
 			set { _ranges = value; }

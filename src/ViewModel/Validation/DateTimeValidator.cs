@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using MCD200Report.Resources;
-using MCD200Report.Utility;
 using MCD200Report.ViewModel.Converters;
 
 namespace MCD200Report.ViewModel.Validation

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Windows.Controls;
 using MCD200Report.Resources;
-using MCD200Report.Utility;
 
 namespace MCD200Report.ViewModel.Validation
 {
