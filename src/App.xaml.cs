@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows;
 using System.Windows.Forms;
@@ -25,6 +26,8 @@ namespace MCD200Report
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
+            // Archives are read in code page 1251, which .NET has only through this provider.
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 
             try
             {

@@ -16,7 +16,7 @@ using System.Windows.Media;
 
 using GalaSoft.MvvmLight;
 
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 
 using GalaSoft.MvvmLight.Messaging;
 

@@ -1,5 +1,5 @@
 using System.Windows.Input;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using System.Collections.Generic;
 using MCD200Report.Model;
 using MCD200Report.ViewModel.Base;

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using MCD200Report.UIService;
 
 namespace MCD200Report.ViewModel.Dialogs

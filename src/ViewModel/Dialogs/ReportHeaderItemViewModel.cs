@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Input;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using MCD200Report.Model;
 
 namespace MCD200Report.ViewModel.Dialogs

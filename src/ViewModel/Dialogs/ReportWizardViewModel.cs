@@ -9,7 +9,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 
 using C1.C1Report;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using Microsoft.Win32;
 using MCD200Report.Model;
 using MCD200Report.Service;
