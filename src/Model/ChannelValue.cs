@@ -34,7 +34,8 @@ namespace MCD200Report.Model
                            ValueType = this.ValueType,
                            IsError = this.IsError,
                            ErrorCode = this.ErrorCode,
-                           ErrorDescription = this.ErrorDescription
+                           ErrorDescription = this.ErrorDescription,
+                           IsGap = this.IsGap
                        };
         }
     }

@@ -802,13 +802,12 @@ namespace MCD200Report.Service
                 var pMax =
                     project.Archives.SelectMany(a => a.Channels)
                         .Where(ch => ch.Guid == channel.Guid)
-                        .Select(ch => ch.MinValue)
+                        .Select(ch => ch.MaxValue)
                         .Max();
                 // A channel counts as a 16-bit integer channel only when no archive reports it as
                 // float and its values fall within 0..65535; such a channel gets the mask 65535
-                // (all sixteen bits). pMax is taken over MinValue, exactly as pMin is. If no
-                // archive holds the channel, Min and Max of the empty nullable sequence give null,
-                // the comparisons are false, and the mask becomes null.
+                // (all sixteen bits). If no archive holds the channel, Min and Max of the empty
+                // nullable sequence give null, the comparisons are false, and the mask becomes null.
                 var type = pType.Contains(typeof(float)) == false && pMin >= 0 && pMax <= 65535
                                        ? 65535
                                        : (int?)null;
@@ -931,7 +930,8 @@ namespace MCD200Report.Service
                                  Series = new ChannelSeries
                                      {
                                          LineWidth = (int)a.Element("SeriesWidth"),
-                                         Color = ColorFromRgb((string)a.Element("SeriesColor"))
+                                         Color = ColorFromRgb((string)a.Element("SeriesColor")),
+                                         LineStyle = LineStyleFromName((string)a.Element("SeriesStyle"))
                                      },
                                  MaskValue = !string.IsNullOrEmpty((string)a.Element("MaskValue")) ? (int?)a.Element("MaskValue") : null,
                                  SubChannels = string.IsNullOrEmpty((string)a.Element("SubChannels")) ? null : 
@@ -946,7 +946,8 @@ namespace MCD200Report.Service
                                                 Series = new ChannelSeries
                                                     {
                                                         LineWidth = (int)ch.Element("SeriesWidth"),
-                                                        Color = ColorFromRgb((string)ch.Element("SeriesColor"))
+                                                        Color = ColorFromRgb((string)ch.Element("SeriesColor")),
+                                                        LineStyle = LineStyleFromName((string)ch.Element("SeriesStyle"))
                                                     },
                                                     Analytics = new ChannelAnalytics
                                                     {
@@ -1158,6 +1159,21 @@ namespace MCD200Report.Service
             var g = Byte.Parse(hex.Substring(5, 2), NumberStyles.HexNumber);
             var b = Byte.Parse(hex.Substring(7, 2), NumberStyles.HexNumber);
             return Color.FromArgb(a, r, g, b);
+        }
+
+        /// <summary>
+        /// The line style saved under its TypeDashStyle name, with the dash array the channel panel offers
+        /// for it; a project saved without one gets the solid line.
+        /// </summary>
+        private static LineStyle LineStyleFromName(string name)
+        {
+            var style = string.IsNullOrEmpty(name) ? TypeDashStyle.Solid : (TypeDashStyle)Enum.Parse(typeof(TypeDashStyle), name);
+            var dashes = style == TypeDashStyle.Dash ? new DoubleCollection { 4, 4 }
+                : style == TypeDashStyle.DashDot ? new DoubleCollection { 4, 4, 2, 4 }
+                : style == TypeDashStyle.DashDotDot ? new DoubleCollection { 4, 4, 2, 4, 2, 4 }
+                : style == TypeDashStyle.Dot ? new DoubleCollection { 2, 4 }
+                : new DoubleCollection { 5, 0 };
+            return new LineStyle { StrokeDashArray = dashes, StrokeDashStyle = style };
         }
 
         public string ColorToRgb(Color color)

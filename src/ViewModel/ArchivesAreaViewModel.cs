@@ -203,7 +203,7 @@ namespace MCD200Report.ViewModel
 
                 float maxValue = Project.Archives
                     .SelectMany(a => a.Channels).Where(ch => ch.Name == channel.Name)
-                        .Select(ch => ch.MinValue).Max();
+                        .Select(ch => ch.MaxValue).Max();
 
                 // The mask is given only when no remaining archive has this channel as float and
                 // its values fall within 0 to UInt16.MaxValue.
@@ -235,8 +235,8 @@ namespace MCD200Report.ViewModel
         }
         
         /// <summary>
-        /// Adds an empty data entry for each sub-channel to every archive and gives each
-        /// sub-channel a line style.
+        /// Adds an empty data entry for each sub-channel other than the channel itself to every
+        /// archive and gives each sub-channel a line style.
         /// </summary>
         private void UpdateSubchannels(ChannelSetting channel)
         {
@@ -247,6 +247,8 @@ namespace MCD200Report.ViewModel
             {
                 foreach (Archive archive in _project.Archives)
                 {
+                    // The first sub-channel is the channel itself, whose data the archive holds already.
+                    if (subchannel.Guid == channel.Guid) continue;
                     archive.Channels.Add(new ChannelData
                                              {
                                                  Name = subchannel.Name,

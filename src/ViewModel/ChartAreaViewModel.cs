@@ -866,7 +866,7 @@ namespace MCD200Report.ViewModel
                 }
 
                 //Если в конце идет последовательность ошибок то их надо тоже обработать.
-                if (hasErrorSequence && i == newValues.Count - 1 && newValues.Count - i <= numberSeqErrors)
+                if (hasErrorSequence && i == newValues.Count - 1 && newValues.Count - errorSequenceStart <= numberSeqErrors)
                 {
                     for(var j = errorSequenceStart; j < newValues.Count; j++)
                     {

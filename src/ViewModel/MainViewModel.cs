@@ -307,9 +307,9 @@ namespace MCD200Report.ViewModel
                 else
                 {
                     _prjService.SaveProject(CurrentProject);
+                    // Save As clears the flag itself, only when a file was written.
+                    PrjHasChanged = false;
                 }
-                // This runs even after Save As returns because its dialog was cancelled.
-                PrjHasChanged = false;
             }
             catch (Exception ex)
             {

@@ -430,6 +430,7 @@ namespace MCD200Report.ViewModel
                         bool prevValueInRange = false;
                         int startOfRange = 0;
                         double prevValue = 0;
+                        bool isFirstUsable = true;
 
                         int numberRange = 1;
 
@@ -445,10 +446,11 @@ namespace MCD200Report.ViewModel
 
                             var value = (double) v.Value;
                             bool valueInRange = inRange(value, boundaryMin, boundaryMax);
-                            // The first sample seeds the previous state so it is not taken as a
-                            // transition.
-                            if (i == 0)
+                            // The first usable sample seeds the previous state so it is not taken
+                            // as a transition.
+                            if (isFirstUsable)
                             {
+                                isFirstUsable = false;
                                 prevValueInRange = valueInRange;
                                 prevValue = value;
                             }

@@ -48,5 +48,15 @@ namespace MCD200Report.Tests
             Assert.Equal(typeof(int), data.Type);
             Assert.True(float.IsNaN(new ChannelData().MinValue));
         }
+
+        [Fact]
+        public void ReadingCopyKeepsGapMark()
+        {
+            // Auto-correction works on copies; a gap copied as a reading would be drawn over.
+            var copy = (ChannelValue)new ChannelValue { IsGap = true, IsError = true, ErrorDescription = "E" }.Clone();
+
+            Assert.True(copy.IsGap);
+            Assert.True(copy.IsError);
+        }
     }
 }

@@ -458,7 +458,7 @@ namespace MCD200Report.ViewModel.Dialogs
                                     {
                                         BuildFields(rpt.Fields, "FieldTableLine2" + pageCounter + channel.FullName + titleCounter, "  " + date, titleTop, line2.Left, line2.Width + gap, line2.Height, true, (Font)line2.Font, FieldAlignEnum.JustTop);
                                     }
-                                    BuildFields(rpt.Fields, "FieldTableLine2A" + pageCounter + channel.FullName + titleCounter, "  " + valuee.Value, titleTop, left, line2.Width, line2.Height, true, (Font) line2.Font, FieldAlignEnum.JustTop);
+                                    BuildFields(rpt.Fields, "FieldTableLine2A" + pageCounter + channel.FullName + titleCounter, "  " + (valuee.IsError ? valuee.ErrorDescription : valuee.Value.ToString()), titleTop, left, line2.Width, line2.Height, true, (Font) line2.Font, FieldAlignEnum.JustTop);
                                     titleTop += line2.Height;
                                 }
                                 else
@@ -511,7 +511,7 @@ namespace MCD200Report.ViewModel.Dialogs
         /// <summary>
         /// Joins all archives in date order into one list for the channel. For each whole day
         /// missing between two archives, GapWidth (36) filler entries are inserted first. For
-        /// example, a 3-day step adds 108 NaN entries marked as errors. The first archive's
+        /// example, a 3-day step adds 108 NaN entries marked as gaps. The first archive's
         /// difference is set to 1 so no fillers come before it.
         /// </summary>
         private List<ChannelValue> GetChannelValues(ChannelSetting channel)
@@ -536,7 +536,7 @@ namespace MCD200Report.ViewModel.Dialogs
                     int differenceOfPixels = differenceOfReadouts[i1] * GapWidth;
                     for (int i2 = 0; i2 < differenceOfPixels; i2++)
                     {
-                        valuess.Add(new ChannelValue { IsError = true, Value = Single.NaN,TimeStamp = (DateTime?)null});
+                        valuess.Add(new ChannelValue { IsError = true, IsGap = true, Value = Single.NaN,TimeStamp = (DateTime?)null});
                     }
                 }
                 // Every archive must contain this channel's Guid, or First throws.
