@@ -79,8 +79,7 @@ namespace MCD200Report.ViewModel
 		public bool IsExpanded
 		{
 			get { return _isExpanded; }
-			// The notice names IsExpandedPanel, so bindings to IsExpanded are not updated.
-			set { _isExpanded = value; RaisePropertyChanged( "IsExpandedPanel" ); }
+			set { _isExpanded = value; RaisePropertyChanged( "IsExpanded" ); }
 		}
 
 		public Int32 SelectedIndex

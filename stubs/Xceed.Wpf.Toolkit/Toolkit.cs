@@ -53,14 +53,22 @@ namespace Xceed.Wpf.Toolkit
     /// <summary>A button face (Content) with a drop-down part that is open while IsOpen.</summary>
     public class DropDownButton : ContentControl
     {
-        public static readonly DependencyProperty DropDownContentProperty =
-            DependencyProperty.Register("DropDownContent", typeof(object), typeof(DropDownButton));
+        public static readonly DependencyProperty DropDownContentProperty = DependencyProperty.Register(
+            "DropDownContent", typeof(object), typeof(DropDownButton), new PropertyMetadata(OnDropDownContentChanged));
 
         public static readonly DependencyProperty IsOpenProperty = DependencyProperty.Register(
             "IsOpen", typeof(bool), typeof(DropDownButton), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
         public static readonly DependencyProperty CommandProperty =
             DependencyProperty.Register("Command", typeof(ICommand), typeof(DropDownButton));
+
+        /// <summary>The drop-down part is a logical child, so its bindings see this control's DataContext.</summary>
+        private static void OnDropDownContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var button = (DropDownButton)d;
+            button.RemoveLogicalChild(e.OldValue);
+            button.AddLogicalChild(e.NewValue);
+        }
 
         public object DropDownContent { get { return GetValue(DropDownContentProperty); } set { SetValue(DropDownContentProperty, value); } }
         public bool IsOpen { get { return (bool)GetValue(IsOpenProperty); } set { SetValue(IsOpenProperty, value); } }
