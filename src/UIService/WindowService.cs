@@ -45,7 +45,7 @@ namespace MCD200Report.UIService
             Messenger.Default.Register<CloseViewMessage>(window, message =>
             {
                 if (message.ViewName == view.GetType().Name) window.DialogResult = message.Result;
-            });
+            }, true);
             try
             {
                 return window.ShowDialog();
