@@ -201,7 +201,11 @@ namespace C1.WPF.C1Chart
 
         public Point PointFromData(Point data)
         {
-            var r = DataRange();
+            return PointFromData(data, DataRange());
+        }
+
+        private Point PointFromData(Point data, Rect r)
+        {
             return new Point((data.X - r.X) / r.Width * ActualWidth, (1 - (data.Y - r.Y) / r.Height) * ActualHeight);
         }
 
@@ -218,10 +222,11 @@ namespace C1.WPF.C1Chart
             var series = Series();
             if (seriesIndex < 0 || seriesIndex >= series.Count) return -1;
             var index = -1;
+            var range = DataRange();
             var xs = series[seriesIndex].XValues();
             for (var i = 0; i < xs.Count; i++)
             {
-                var d = Math.Abs(PointFromData(new Point(xs[i], 0)).X - point.X);
+                var d = Math.Abs(PointFromData(new Point(xs[i], 0), range).X - point.X);
                 if (d < distance)
                 {
                     distance = d;
