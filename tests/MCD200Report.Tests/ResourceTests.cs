@@ -21,6 +21,9 @@ namespace MCD200Report.Tests
             foreach (var culture in new[] { new CultureInfo("ru-RU"), new CultureInfo("en") })
             {
                 Assert.All(keys, key => Assert.False(string.IsNullOrEmpty(manager.GetString(key, culture)), key));
+                // File dialogs take these as filters: a description, then its pattern.
+                Assert.Matches(@"^[^|]+\|\*\.msd$", manager.GetString("MessageProjectFile", culture));
+                Assert.Matches(@"^[^|]+\|\*\.csv$", manager.GetString("MessageArchiveFile", culture));
             }
             Assert.Equal("Cancel", manager.GetString("CancelContent", new CultureInfo("en")));
             Assert.Contains("{0}", manager.GetString("ArchiveValidationMessageWrongData", new CultureInfo("ru-RU")));
