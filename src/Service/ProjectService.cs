@@ -1173,6 +1173,8 @@ namespace MCD200Report.Service
                 : style == TypeDashStyle.DashDotDot ? new DoubleCollection { 4, 4, 2, 4, 2, 4 }
                 : style == TypeDashStyle.Dot ? new DoubleCollection { 2, 4 }
                 : new DoubleCollection { 5, 0 };
+            // Built on the task thread that loads the project and read on the UI thread: frozen, so any thread may read it.
+            dashes.Freeze();
             return new LineStyle { StrokeDashArray = dashes, StrokeDashStyle = style };
         }
 
