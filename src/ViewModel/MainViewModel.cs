@@ -1001,10 +1001,12 @@ namespace MCD200Report.ViewModel
                 {
                     case MessageBoxResult.OK:
                     case MessageBoxResult.Yes:
-                        // If this save goes through Save As and the user cancels the file dialog,
-                        // PrjHasChanged is still cleared by SaveProject, and processing continues
-                        // as though the project had been saved.
+                        // A save that was cancelled or failed leaves PrjHasChanged set: the user stays.
                         SaveProject();
+                        if (PrjHasChanged)
+                        {
+                            return false;
+                        }
                         break;
 
                     case MessageBoxResult.No:
