@@ -539,7 +539,7 @@ namespace MCD200Report.Service
             // AddArchives relies on this when it parses the date.
             if (!DateTime.TryParseExact(name, "yyyy_MM_dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
             {
-                throw new ApplicationException(Resource.ArchiveValidationMessageInvalidFile);
+                throw new ApplicationException(string.Format(Resource.ArchiveValidationMessageInvalidFile, archive));
             }
         }
 
@@ -621,7 +621,7 @@ namespace MCD200Report.Service
                         // Names must match in count, order and spelling.
                         if (channels.Count != count || parts.Where((x, index) => channels[index] != x).Any())
                         {
-                            throw new ApplicationException(Resource.ArchiveValidationMessageInconsistent);
+                            throw new ApplicationException(string.Format(Resource.ArchiveValidationMessageInconsistent, path));
                         }
                     }
                 }

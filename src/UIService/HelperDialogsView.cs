@@ -10,11 +10,14 @@ namespace MCD200Report.UIService
     public static class HelperDialogsView
     {
         /// <summary>
-        /// Сообщение об ошибке; withDetails добавляет текст исключения. Можно вызывать из любого потока.
+        /// Сообщение об ошибке с текстом исключения; withDetails добавляет текст вложенного исключения.
+        /// Можно вызывать из любого потока.
         /// </summary>
         public static void CallError(string message, Exception ex, bool withDetails = true)
         {
-            var text = withDetails && ex != null ? message + Environment.NewLine + ex.Message : message;
+            var text = ex != null ? message + Environment.NewLine + ex.Message : message;
+            if (withDetails && ex != null && ex.InnerException != null)
+                text += Environment.NewLine + ex.InnerException.Message;
             var dispatcher = Application.Current.Dispatcher;
             if (dispatcher.CheckAccess())
                 MessageBox.Show(text, AppEnviroment.ApplicationName, MessageBoxButton.OK, MessageBoxImage.Error);
