@@ -121,12 +121,25 @@ namespace MCD200Report.Model
                 {
                     jx.Values.Add(new ChannelValue { TimeStamp = time, IsError = true, ErrorCode = 0, ErrorDescription = raw });
                 }
+            }           
+        }
+
+        /// <summary>
+        /// Runs once, after the whole file has been read by ParseData; no reading is added.
+        /// </summary>
+        public static void SetZeroInErrorChannels(IEnumerable<ChannelData> channels)
+        {
+            foreach (var jx in channels.Where(ch => ch.Values.Any()))
+            {
                 /*проверка, если все значеения ошибочны, то явно добавляем в последний элемент                     канала значение 0,  иначе данный канал всегда будет == 0!*/                
                 if (jx.Values.All(val => val.IsError))
                 {
-                    jx.Values.Add(new ChannelValue { TimeStamp = DateTime.Today, Value = 0, ValueType = typeof(int) });                    
+                    var last = jx.Values.Last();
+                    last.IsError = false;
+                    last.Value = 0;
+                    last.ValueType = typeof(int);
                 }
-            }           
+            }
         }
     }
 }

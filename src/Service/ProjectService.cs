@@ -217,6 +217,7 @@ namespace MCD200Report.Service
                                 }
                             }
                         }
+                ParserCsvHelper.SetZeroInErrorChannels(arc.Channels);
 
                 //set archive's time
                 arc.BeginDt = arc.Channels.First().Values.Min(e => e.TimeStamp);

@@ -29,6 +29,22 @@ namespace MCD200Report.Tests
         }
 
         [Fact]
+        public void ErrorReadingsKeepOneValueALineAndAnAllErrorChannelEndsAtZero()
+        {
+            var channels = new List<ChannelData> { new ChannelData { Number = "1" }, new ChannelData { Number = "2" } };
+
+            ParserCsvHelper.ParseData("10:00:00;E 0x01;E 0x01", new DateTime(2015, 3, 7), channels);
+            ParserCsvHelper.ParseData("10:01:00;7;E 0x02", new DateTime(2015, 3, 7), channels);
+            ParserCsvHelper.SetZeroInErrorChannels(channels);
+
+            Assert.Equal(new float?[] { null, 7 }, channels[0].Values.Select(v => v.Value));
+            Assert.True(channels[0].Values[0].IsError);
+            Assert.Equal(new DateTime(2015, 3, 7, 10, 1, 0), channels[1].Values.Last().TimeStamp);
+            Assert.Equal(new float?[] { null, 0 }, channels[1].Values.Select(v => v.Value));
+            Assert.False(channels[1].Values.Last().IsError);
+        }
+
+        [Fact]
         public void ArchiveFileNameIsItsDate()
         {
             Assert.Equal(new DateTime(2015, 3, 7), ParserCsvHelper.ParseFileName("2015_03_07"));
