@@ -843,9 +843,10 @@ namespace MCD200Report.ViewModel
                     }
                     else
                     {
-                        // distance is the number of error entries in the run.
+                        // distance is the number of error entries in the run. A run whose next
+                        // reading has no value (a gap filler) is left as it is.
                         var distance = i - errorSequenceStart;
-                        if (distance <= numberSeqErrors)
+                        if (distance <= numberSeqErrors && newValues[i].Value.HasValue)
                         {
                             var nanInSequenceError = float.IsNaN(errorSequenceStartValue);
                             // Linear interpolation spreads the change over distance+1 steps so
