@@ -571,7 +571,7 @@ namespace MCD200Report.ViewModel
         {
             // Only numbers that contain a dot count as bit sub-channels; any other setting is left
             // unchanged.
-            if (setting.Visible && setting.Number.Contains("."))
+            if (setting.Chosen && setting.Number.Contains("."))
             {
                 int dotIndex = setting.Number.IndexOf(".", StringComparison.Ordinal);
                 var number = setting.Number.Substring(0, dotIndex);
@@ -610,7 +610,7 @@ namespace MCD200Report.ViewModel
             }
             else if (setting.Number.Contains("."))
             {
-                // A sub-channel that is not visible is given an empty value list in every archive
+                // A sub-channel that is not chosen is given an empty value list in every archive
                 // rather than its computed bits.
                 foreach (var arch in _project.Archives)
                 {
