@@ -223,11 +223,12 @@ namespace MCD200Report.ViewModel
                 : AnnoLabelConverter.TimeMask;
             RaisePropertyChanged(() => ArchiveList);
 
+            // The chart rebuilds the time labels first, so the analytics that ArchiveList refreshes
+            // read the new ones.
+            Messenger.Default.Send(new MessageVm(TypeSender.ChartArea, TypeAction.ProjectArchiveChanged));
             Messenger.Default.Send(new MessageVm(TypeSender.ArchiveList, TypeAction.Remove));
             Messenger.Default.Send(new MessageVm(TypeSender.GridArea, TypeAction.Refresh));
-            Messenger.Default.Send(new MessageVm(TypeSender.ChartArea, TypeAction.ProjectArchiveChanged));
-            // The converter stays uninitialised while the messages above are handled and is set
-            // again only if archives remain.
+            // With no archive left the labels are cleared.
             AnnoLabelConverter.IsInitialized = Project.Archives.Count > 0;
             ArchiveHintVisibility = Project.Archives.Count > 0
                                ? Visibility.Hidden
