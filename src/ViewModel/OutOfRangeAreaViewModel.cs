@@ -399,7 +399,7 @@ namespace MCD200Report.ViewModel
                 var boundaryMax = String.IsNullOrEmpty(Max)? Double.NaN : Double.Parse(Max.Replace(".", ","));
                 
                 // Очистим ранее подсчитанные диапазоны
-                Channel.OutOfRange.Ranges.Clear();
+                Channel.OutOfRange.Ranges = new List<OutOfRange>();
 
                 // Проверяем, попадают ли значения канала во входной интервал. Если да, записываем их в список значений
                 foreach (var channel in Channels.Where(ch => ch.Guid == Channel.Guid))
@@ -516,7 +516,7 @@ namespace MCD200Report.ViewModel
             }
             else
             {
-                if (Channel != null) Channel.OutOfRange.Ranges.Clear();
+                if (Channel != null) Channel.OutOfRange.Ranges = new List<OutOfRange>();
             }
 
             Visible = Channel != null && Channel.OutOfRange.Ranges != null && Channel.OutOfRange.Ranges.Count > 1;
@@ -591,7 +591,7 @@ namespace MCD200Report.ViewModel
             if (Channel != null)
             {
                 Channel.OutOfRange.Max = value;
-                Channel.OutOfRange.Ranges.Clear();
+                Channel.OutOfRange.Ranges = new List<OutOfRange>();
 
                 Visible = Channel != null && Channel.OutOfRange.Ranges != null && Channel.OutOfRange.Ranges.Count > 1;
                 RaisePropertyChanged("Ranges");
@@ -630,7 +630,7 @@ namespace MCD200Report.ViewModel
             if (Channel != null)
             {
                 Channel.OutOfRange.Min = value;
-                Channel.OutOfRange.Ranges.Clear();
+                Channel.OutOfRange.Ranges = new List<OutOfRange>();
                 Visible = Channel != null && Channel.OutOfRange.Ranges != null && Channel.OutOfRange.Ranges.Count > 1;
                 RaisePropertyChanged("Ranges");
                 if (ShowOnGraph)
