@@ -1274,7 +1274,8 @@ namespace MCD200Report.ViewModel
                 AddTitle(chart, XMax, max, "Верхняя граница", Colors.Transparent, HorizontalAlignment.Right, VerticalAlignment.Bottom);
             }
 
-            foreach (var outOfRange in ranges.Ranges)
+            // The first entry is the list's caption row, not a period.
+            foreach (var outOfRange in ranges.Ranges.Skip(1))
             {
                 // Marker boxes are one thirtieth of the visible Y height, above the upper limit or
                 // below the lower one. If the box would leave the view it is moved inside the
