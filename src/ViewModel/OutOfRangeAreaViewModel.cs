@@ -447,10 +447,11 @@ namespace MCD200Report.ViewModel
                             var value = (double) v.Value;
                             bool valueInRange = inRange(value, boundaryMin, boundaryMax);
                             // The first usable sample seeds the previous state so it is not taken
-                            // as a transition.
+                            // as a transition; a run that is out of limits from the start opens there.
                             if (isFirstUsable)
                             {
                                 isFirstUsable = false;
+                                startOfRange = i;
                                 prevValueInRange = valueInRange;
                                 prevValue = value;
                             }
@@ -498,8 +499,8 @@ namespace MCD200Report.ViewModel
 
                             // Must follow the close check above, so a direct jump closes one run
                             // at i - 1 and opens the next at i. A run also opens when the value
-                            // leaves the limits after being within them, or at the first sample.
-                            if (((prevValueInRange || i == 0) && !valueInRange) ||
+                            // leaves the limits after being within them.
+                            if ((prevValueInRange && !valueInRange) ||
                                 ((prevValue <= boundaryMin && value >= boundaryMax) 
                                 || (value <= boundaryMin && prevValue >= boundaryMax)))
                             {
