@@ -97,7 +97,7 @@ namespace MCD200Report.Model
       /// Yields "Gen" plus the first four hex digits of a new GUID, e.g. "Gen3f2a"; four digits
       /// leave room for collisions between rows.
       /// </summary>
-      private string GenerateName()
+      public static string GenerateName()
       {
          return string.Format("Gen{0}", Guid.NewGuid().ToString().Substring(0, 4));
       }

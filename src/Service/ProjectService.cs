@@ -1019,7 +1019,8 @@ namespace MCD200Report.Service
                         // instead of being added again, so names stay unique.
                         if (prj.Reporting.Header.All(x => x.Name != key))
                         {
-                            prj.Reporting.Header.Add(new ReportHeaderItem { Name = key, Value = value });
+                            prj.Reporting.Header.Add(new ReportHeaderItem { Name = key, Value = value,
+                                GeneratedFieldName = ReportSetting.GenerateName(), GeneratedValueName = ReportSetting.GenerateName() });
                         }
                         else
                         {
