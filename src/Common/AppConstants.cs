@@ -31,7 +31,7 @@ namespace MCD200Report.Common
             /// <summary>
             /// Шаблон печати для обнаружения в строке параметров записи об ошибке
             /// </summary>
-            public const string ChannelErrorValueTemplate = @"E\s+(0x\d{2})";
+            public const string ChannelErrorValueTemplate = @"E\s+(0x[0-9a-fA-F]{2})";
 
             /// <summary>
             /// Matches exactly 32 hex digits between two '#' characters, with either letter case

@@ -8,7 +8,7 @@ namespace MCD200Report.Model
 {
     public class ParserCsvHelper
     {        
-        private static readonly Regex RegX = new Regex(@"E\s+(0x\d{2})", RegexOptions.Compiled | RegexOptions.Singleline);
+        private static readonly Regex RegX = new Regex(@"E\s+(0x[0-9a-fA-F]{2})", RegexOptions.Compiled | RegexOptions.Singleline);
         private static readonly Regex RegS = new Regex(@"#[0-9a-fA-F]{32}#", RegexOptions.Compiled | RegexOptions.Singleline);
 
         /// <summary>

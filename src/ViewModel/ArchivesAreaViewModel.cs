@@ -79,11 +79,17 @@ namespace MCD200Report.ViewModel
                             PrepareBinaryChannels(setting, _project);
                         }
                         
-                        // The property change and the messages are queued to the UI thread, so the
-                        // lines after this may run on the worker thread before they do.
+                        // The property change and the messages are queued to the UI thread. The
+                        // shared time-label state is reset there too, before them, so the UI never
+                        // reads it half changed.
                         Application.Current.Dispatcher.BeginInvoke(new Action(
                             () =>
                             {
+                                AnnoLabelConverter.IsInitialized = false;
+                                // With more than one archive, chart time labels also carry the date.
+                                AnnoLabelConverter.Mask = _project.Archives.Count > 1
+                                    ? AnnoLabelConverter.TimeMaskWithDate
+                                    : AnnoLabelConverter.TimeMask;
                                 RaisePropertyChanged(() => ArchiveList);
 
                                 Messenger.Default.Send(
@@ -96,11 +102,6 @@ namespace MCD200Report.ViewModel
                                     new MessageVm(TypeSender.GridArea, TypeAction.Refresh));
                             }));
 
-                        AnnoLabelConverter.IsInitialized = false;
-                        // With more than one archive, chart time labels also carry the date.
-                        AnnoLabelConverter.Mask = _project.Archives.Count > 1
-                            ? AnnoLabelConverter.TimeMaskWithDate
-                            : AnnoLabelConverter.TimeMask;
                         ArchiveHintVisibility = _project.Archives.Count > 0
                             ? Visibility.Hidden
                             : Visibility.Visible;

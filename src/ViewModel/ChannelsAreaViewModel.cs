@@ -500,11 +500,11 @@ namespace MCD200Report.ViewModel
                             Thread.Sleep(350);
                             foreach (ChannelSetting ch in channelsAll)
                             {
-                                 // Wait blocks this background task until the dispatcher has
+                                 // Invoke blocks this background task until the dispatcher has
                                  // applied each setting, so the settings are applied one at a time
                                  // and all of them are done before the ChannelList refresh below
-                                 // is queued.
-                                 Application.Current.Dispatcher.BeginInvoke(
+                                 // is queued. A setting that fails rethrows here, into the catch.
+                                 Application.Current.Dispatcher.Invoke(
                                      new Action(() =>
                                          {
 
@@ -522,7 +522,7 @@ namespace MCD200Report.ViewModel
                                              }
                                              setting.Chosen = ch.Chosen;
                                              PrepareBinaryChannels(setting); 
-                                         })).Wait();
+                                         }));
                             }
 
                             Application.Current.Dispatcher.BeginInvoke(

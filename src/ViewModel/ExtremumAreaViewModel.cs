@@ -188,6 +188,9 @@ namespace MCD200Report.ViewModel
             if (Math.Abs(LeftBoundary - RightBoundary) < Double.Epsilon || Channels == null)
                 return;
 			var idx = 0;
+			// The first joined index that the filter below keeps: a fractional bound rounds up,
+			// a negative one starts at 0.
+			var first = Math.Max(0, (int)Math.Ceiling(LeftBoundary));
 			var tabItemKanal = new string[6];
 			var visibleTab = new bool[6];
 			foreach (var channel in Channels)
@@ -219,8 +222,8 @@ namespace MCD200Report.ViewModel
                         maxNum = i;
                     }
                 }
-                // The label lookup adds LeftBoundary back, so the x-value list must cover the
-                // whole joined sequence. With Left=100 and minNum=5 the label comes from index
+                // The label lookup adds the first kept index back, so the x-value list must cover
+                // the whole joined sequence. With Left=100 and minNum=5 the label comes from index
                 // 105.
                 if (AnnoLabelConverter.XValues.Count > 0)
 			    {
@@ -229,13 +232,13 @@ namespace MCD200Report.ViewModel
 			        {
                         channel.Extremum.MinValue = min;
                         channel.Extremum.XLabelAtMinValue =
-                            AnnoLabelConverter.XValuesFormated[minNum + (int) LeftBoundary];
-                        channel.Extremum.XIndexAtMinValue = minNum + (int) LeftBoundary;
+                            AnnoLabelConverter.XValuesFormated[minNum + first];
+                        channel.Extremum.XIndexAtMinValue = minNum + first;
 
                         channel.Extremum.MaxValue = max;
                         channel.Extremum.XLabelAtMaxValue =
-                            AnnoLabelConverter.XValuesFormated[maxNum + (int) LeftBoundary];
-                        channel.Extremum.XIndexAtMaxValue = maxNum + (int) LeftBoundary;
+                            AnnoLabelConverter.XValuesFormated[maxNum + first];
+                        channel.Extremum.XIndexAtMaxValue = maxNum + first;
 			        }
 			    }
 			    visibleTab[idx] = true;

@@ -138,8 +138,8 @@ namespace MCD200Report.ViewModel
                 List<ChannelValue> values = GetChannelValues(ch);
 
                 // The first archive holding the channel decides the number format for all of its
-                // rows.
-                var type = channels.First().Type;
+                // rows; with no archives there are no rows to format.
+                var type = channels.Select(c => c.Type).FirstOrDefault();
 
                 var mask = type == typeof(float) ? (string)FloatMask : (string)IntMask;
 

@@ -394,9 +394,13 @@ namespace MCD200Report.ViewModel
             if (Channel != null && (!String.IsNullOrEmpty(Min) || !String.IsNullOrEmpty(Max)) && Math.Abs(LeftBoundary - RightBoundary) > Double.Epsilon)
             {
                 // Получим управляющие значения
-                var boundaryMin = String.IsNullOrEmpty(Min) ? Double.NaN : Double.Parse(Min.Replace(".", ","));
-                // An empty limit becomes NaN, which inRange treats as no limit on that side.
-                var boundaryMax = String.IsNullOrEmpty(Max)? Double.NaN : Double.Parse(Max.Replace(".", ","));
+                // Limits are invariant-culture text, as the input checks take them. An empty or
+                // unparsable limit becomes NaN, which inRange treats as no limit on that side.
+                var boundaryMin = Double.TryParse(Min, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsedMin) ? parsedMin : Double.NaN;
+                var boundaryMax = Double.TryParse(Max, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsedMax) ? parsedMax : Double.NaN;
+                // The first joined index that the filter below keeps: a fractional bound rounds up,
+                // a negative one starts at 0.
+                var first = Math.Max(0, (int)Math.Ceiling(LeftBoundary));
                 
                 // Очистим ранее подсчитанные диапазоны
                 Channel.OutOfRange.Ranges = new List<OutOfRange>();
@@ -405,7 +409,7 @@ namespace MCD200Report.ViewModel
                 foreach (var channel in Channels.Where(ch => ch.Guid == Channel.Guid))
                 {
                     // Samples from every archive with this Guid are joined, and the index counts
-                    // through the joined sequence. So values[k] is chart index k + LeftBoundary.
+                    // through the joined sequence. So values[k] is chart index k + first.
                     // One sample past RightBoundary is kept. Example: LeftBoundary 10,
                     // RightBoundary 20 keeps joined samples 10 to 21.
                     var allXValues = _project.Archives.SelectMany(a => a.Channels).Where(ch => ch.Guid == Channel.Guid).
@@ -467,18 +471,17 @@ namespace MCD200Report.ViewModel
                                     || ((prevValue <= boundaryMin && value >= boundaryMax) 
                                         || (value <= boundaryMin && prevValue >= boundaryMax)))
                                 {
-                                    var xLabelAtStart = AnnoLabelConverter.XValuesFormated[startOfRange + (int)this.LeftBoundary];
-                                    var xLabelAtEnd = AnnoLabelConverter.XValuesFormated[i - 1 + (int)this.LeftBoundary];
-
                                     // The end is the sample before the current one. Example:
                                     // LeftBoundary 100, a run opened at values[5] and back within
                                     // limits at values[9] gives indexes 105 to 108.
-                                    var xIndexAtStart = startOfRange + (int)this.LeftBoundary;
-                                    var xIndexAtEnd = i - 1 + (int)this.LeftBoundary;
+                                    var xIndexAtStart = startOfRange + first;
+                                    var xIndexAtEnd = i - 1 + first;
                                     // Drops a run whose end would precede its start, e.g. a window
                                     // whose single sample is out of limits (start 0, end -1).
                                     if (xIndexAtStart <= xIndexAtEnd)
                                     {
+                                        var xLabelAtStart = AnnoLabelConverter.XValuesFormated[xIndexAtStart];
+                                        var xLabelAtEnd = AnnoLabelConverter.XValuesFormated[xIndexAtEnd];
                                         // Type follows the last out-of-limits value: below the
                                         // lower limit is Below, anything else Above. Every run is
                                         // Above when the lower limit is empty, because NaN compares
@@ -553,11 +556,11 @@ namespace MCD200Report.ViewModel
         /// <returns> true, если значение входит в диапазон, иначе - false</returns>
         private bool inRange(double value, double min, double max)
         {
-            // An empty side (NaN) is unchecked; Refresh calls this only with at least one side
-            // set. Example: min NaN, max 5 puts 4 within and 6 out.
+            // An empty or unparsable side (NaN) is unchecked, so with neither side usable every
+            // value is within. Example: min NaN, max 5 puts 4 within and 6 out.
             if (double.IsNaN(min))
             {
-                return value <= max;
+                return double.IsNaN(max) || value <= max;
             }
             if (double.IsNaN(max))
             {
