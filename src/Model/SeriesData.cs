@@ -167,6 +167,8 @@ namespace MCD200Report.Model
             {
                 _xValues = value;
                 _needApprox = true;
+                // New data after the window was built once rebuilds the window on the next read.
+                if (XValuesShadow != null) _visibleRangeChanged = true;
             }
         }
 
@@ -216,6 +218,7 @@ namespace MCD200Report.Model
             {
                 _yValues = value;
                 _needApprox = true;
+                if (YValuesShadow != null) _visibleRangeChanged = true;
             }
         }
 

@@ -1257,10 +1257,10 @@ namespace MCD200Report.ViewModel
         {
             if (!ranges.Calculated) return;
 
-            // Decimal points are swapped for commas before parsing with the current culture. This
-            // assumes a culture that uses a comma separator.
-            var min = string.IsNullOrEmpty(ranges.Min) ? double.NaN : double.Parse(ranges.Min.Replace(".", ","));
-            var max = string.IsNullOrEmpty(ranges.Max) ? double.NaN : double.Parse(ranges.Max.Replace(".", ","));
+            // Limits are invariant-culture text, as the analytics input takes them; an empty or
+            // unparsable limit draws no line.
+            var min = double.TryParse(ranges.Min, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsedMin) ? parsedMin : double.NaN;
+            var max = double.TryParse(ranges.Max, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsedMax) ? parsedMax : double.NaN;
 
             if (!double.IsNaN(min))
             {
@@ -1446,7 +1446,8 @@ namespace MCD200Report.ViewModel
 
             var min = double.MaxValue;
             var max = double.MinValue;
-            foreach (var series in DataSeries.Where(s => s.ChartType == ChartType.Line && !s.IsAdditional))
+            // A series with no value in the window, such as one inside an error run, adds nothing.
+            foreach (var series in DataSeries.Where(s => s.ChartType == ChartType.Line && !s.IsAdditional && s.YValues.Any(v => v != null)))
             {
                 min = Math.Min(min, 
                     series.YValues.Where(v => v != null)
@@ -1462,11 +1463,11 @@ namespace MCD200Report.ViewModel
             foreach (var ch in _project.Channels.Where(x => x.Chosen && x.Visible && x.OutOfRange.ShowOnGraph))
             {
                 double temp;
-                if (Double.TryParse(ch.OutOfRange.Min, out temp))
+                if (Double.TryParse(ch.OutOfRange.Min, NumberStyles.Float, CultureInfo.InvariantCulture, out temp))
                 {
                     min = Math.Min(min, temp);
                 }
-                if (Double.TryParse(ch.OutOfRange.Max, out temp))
+                if (Double.TryParse(ch.OutOfRange.Max, NumberStyles.Float, CultureInfo.InvariantCulture, out temp))
                 {
                     max = Math.Max(max, temp);
                 }
@@ -1713,7 +1714,7 @@ namespace MCD200Report.ViewModel
 
                 double minSeries = double.MaxValue;
                 double maxSeries = double.MinValue;
-                foreach (var series in DataSeries.Where(s => s.ChartType == ChartType.Line && !s.IsAdditional))
+                foreach (var series in DataSeries.Where(s => s.ChartType == ChartType.Line && !s.IsAdditional && s.YValues.Any(v => v != null)))
                 {
                     minSeries = Math.Min(minSeries,
                         series.YValues.Where(v => v != null)
@@ -1800,6 +1801,7 @@ namespace MCD200Report.ViewModel
 
             encoder.Frames.Add(BitmapFrame.Create(render));
             encoder.Save(stream);
+            stream.Position = 0;
 
             var res = new BitmapImage();
             res.BeginInit();
@@ -1938,8 +1940,10 @@ namespace MCD200Report.ViewModel
                 BitmapEncoder encoder = new PngBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(bitmapImage));
                 encoder.Save(stream);
-                var bitmap = new System.Drawing.Bitmap(stream);
-                return new System.Drawing.Bitmap(bitmap);
+                using (var bitmap = new System.Drawing.Bitmap(stream))
+                {
+                    return new System.Drawing.Bitmap(bitmap);
+                }
             }
         }
 
@@ -1958,7 +1962,11 @@ namespace MCD200Report.ViewModel
             if (Chart != null)
             {
                 SaveToPng(Chart, new Size(Chart.ActualWidth + 5, Chart.ActualHeight + 5), patch1.Replace(".png", ""));
-                chartImage = new System.Drawing.Bitmap(patch1);
+                // A copy, so the file is not held open and the next export can rewrite it.
+                using (var file = new System.Drawing.Bitmap(patch1))
+                {
+                    chartImage = new System.Drawing.Bitmap(file);
+                }
                 width = chartImage.Width;
                 height = chartImage.Height;
             }
@@ -1966,29 +1974,37 @@ namespace MCD200Report.ViewModel
             if (Legend != null)
             {
                 SaveToPng(Legend, new Size(Legend.ActualWidth + 5, Legend.ActualHeight + 5), patch2.Replace(".png", ""));
-                legendImage = new System.Drawing.Bitmap(patch2);
+                using (var file = new System.Drawing.Bitmap(patch2))
+                {
+                    legendImage = new System.Drawing.Bitmap(file);
+                }
                 // The legend is drawn 50 pixels below the chart, inside a two-pixel frame.
-                var framed = new System.Drawing.Bitmap(width, legendImage.Height + 55);
-                var graphics = System.Drawing.Graphics.FromImage(framed);
-                graphics.DrawRectangle(System.Drawing.Pens.Violet, new System.Drawing.Rectangle(0, 50, width - 2, legendImage.Height - 1));
-                graphics.DrawRectangle(System.Drawing.Pens.Violet, new System.Drawing.Rectangle(1, 51, width - 2, legendImage.Height - 1));
-                graphics.DrawImageUnscaled(legendImage, new System.Drawing.Point(0, 50));
-                graphics.Save();
-                legendImage = new System.Drawing.Bitmap(framed, width, legendImage.Height + 55);
-                height = height + legendImage.Height + 55;
+                using (var framed = new System.Drawing.Bitmap(width, legendImage.Height + 55))
+                using (var graphics = System.Drawing.Graphics.FromImage(framed))
+                {
+                    graphics.DrawRectangle(System.Drawing.Pens.Violet, new System.Drawing.Rectangle(0, 50, width - 2, legendImage.Height - 1));
+                    graphics.DrawRectangle(System.Drawing.Pens.Violet, new System.Drawing.Rectangle(1, 51, width - 2, legendImage.Height - 1));
+                    graphics.DrawImageUnscaled(legendImage, new System.Drawing.Point(0, 50));
+                    graphics.Save();
+                    legendImage = new System.Drawing.Bitmap(framed, width, legendImage.Height + 55);
+                }
+                // The framed legend already holds the 55-pixel band.
+                height = height + legendImage.Height;
             }
 
             var result = new System.Drawing.Bitmap(width, height);
-            var canvas = System.Drawing.Graphics.FromImage(result);
-            if (chartImage.Width > 96)
+            using (var canvas = System.Drawing.Graphics.FromImage(result))
             {
-                canvas.DrawImageUnscaled(chartImage, new System.Drawing.Point(0, 0));
+                if (chartImage.Width > 96)
+                {
+                    canvas.DrawImageUnscaled(chartImage, new System.Drawing.Point(0, 0));
+                }
+                if (legendImage.Width > 96)
+                {
+                    canvas.DrawImageUnscaled(legendImage, new System.Drawing.Point(0, chartImage.Height));
+                }
+                canvas.Save();
             }
-            if (legendImage.Width > 96)
-            {
-                canvas.DrawImageUnscaled(legendImage, new System.Drawing.Point(0, chartImage.Height));
-            }
-            canvas.Save();
             return result;
         }
 
@@ -1997,7 +2013,9 @@ namespace MCD200Report.ViewModel
         /// </summary>
         public static void SaveToPng(FrameworkElement frameworkElement, Size size, string fileName)
         {
-            Application.Current.Dispatcher.BeginInvoke(new Action(
+            // A failure is logged and rethrown to the caller, which would otherwise read a missing
+            // or stale file.
+            Application.Current.Dispatcher.Invoke(new Action(
                 () =>
                 {
                     try
@@ -2011,8 +2029,9 @@ namespace MCD200Report.ViewModel
                     {
                         if (BaseViewModel.Logger != null)
                             BaseViewModel.Logger.Error(Resources.Resource.MessageErrorConfigureAutoCorrection, ex);
+                        throw;
                     }
-                })).Wait();
+                }));
         }
 
         private static DrawingVisual ModifyToDrawingVisual(Visual v, int width, int height)

@@ -93,17 +93,17 @@ namespace MCD200Report.ViewModel.Converters
 
         /// <summary>
         /// Returns the index of the stored time closest to the text, or -1 if no time is stored.
-        /// With no stored values at all, First() throws.
+        /// With no stored time at all, time-only text makes First() throw.
         /// </summary>
         public static int FindNearest(string date)
         {
             var nearest = double.MaxValue;
             var result = -1;
-            // Text with time only takes its date from the first x value, so "12:00:00" becomes
-            // "12:00:00 dd.MM.yy" for that day.
+            // Text with time only takes its date from the first x value that holds a time, so
+            // "12:00:00" becomes "12:00:00 dd.MM.yy" for that day.
             if (!date.Contains("."))
             {
-                var time = _xValues.First();
+                var time = _xValues.First(x => x.HasValue);
                 date = string.Format("{0} {1}.{2}.{3}", date, time.Value.Day.ToString("00"), time.Value.Month.ToString("00"),
                                      time.Value.Year.ToString().Substring(2, 2));
             }
