@@ -82,6 +82,8 @@ namespace MCD200Report
                     logger.Fatal(
                         "Приложение не может быть загружено, так как возникли ошибки в процессе инициализации. Обратитесь к администратору!",
                         ex);
+                // No window was shown, so nothing would ever close the application.
+                Shutdown(1);
             }
 
         }

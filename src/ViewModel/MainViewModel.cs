@@ -275,7 +275,16 @@ namespace MCD200Report.ViewModel
                     Messenger.Default.Send(new MessageVm(TypeSender.ChartArea, TypeAction.AnalyticsViewStateChanged,
                         new AnalyticsViewStateArgs(CurrentProject.BottomTab.IsExpanded)));
                 }));
-            });
+            }).ContinueWith(task =>
+            {
+                // A project that fails to load ends the busy state and shows why.
+                Messenger.Default.Send(new MessageVm(TypeSender.ChartArea, TypeAction.RenderCompleted));
+                HelperDialogsView.CallError(Resource.MessageErrorLoadingProject, task.Exception.InnerException);
+                if (Logger != null)
+                {
+                    Logger.Error(Resource.MessageErrorLoadingProject, task.Exception.InnerException);
+                }
+            }, TaskContinuationOptions.OnlyOnFaulted);
 
         }
 
@@ -445,16 +454,22 @@ namespace MCD200Report.ViewModel
             var filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), CurrentProject.Reporting.LegendImagePath);
             // ".png" is stripped because SaveToPng adds it back.
             ChartAreaViewModel.SaveToPng(ChartAreaViewModel.Legend, new System.Windows.Size(ChartAreaViewModel.Legend.ActualWidth, ChartAreaViewModel.Legend.ActualHeight), filePath.Replace(".png", ""));
-             var legend = new Bitmap(filePath);          
-            return legend;
+            // Each image is copied from the file and the file released, so the next export can
+            // rewrite it.
+            using (var legend = new Bitmap(filePath))
+            {
+                return new Bitmap(legend);
+            }
         }
 
         private Bitmap RenderRange()
         {
             var filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), CurrentProject.Reporting.RangeImagePath);
            ChartAreaViewModel.SaveToPng(ChartAreaViewModel.Range, new System.Windows.Size(ChartAreaViewModel.Range.ActualWidth, ChartAreaViewModel.Range.ActualHeight), filePath.Replace(".png", ""));
-            var range = new Bitmap(filePath);
-            return range;
+            using (var range = new Bitmap(filePath))
+            {
+                return new Bitmap(range);
+            }
         }
 
         private Bitmap RenderChart()
@@ -463,38 +478,37 @@ namespace MCD200Report.ViewModel
             ChartAreaViewModel.SaveToPng(ChartAreaViewModel.Chart, new System.Windows.Size(ChartAreaViewModel.Chart.ActualWidth, ChartAreaViewModel.Chart.ActualHeight), filePath.Replace(".png", ""));
             // The bitmap is copied from the one loaded from file, so the result does not depend on
             // that first bitmap.
-            var chart = new Bitmap(new Bitmap(filePath));
-            return chart;
+            using (var chart = new Bitmap(filePath))
+            {
+                return new Bitmap(chart);
+            }
         }
 
         /// <summary>
         /// Stacks the chart, legend and range images vertically into one bitmap sized to the
         /// chart's width. For example, a chart of 875×400 with a 30-pixel legend and a 20-pixel
-        /// range gives 875×450. If any step fails, an empty 875×450 bitmap is returned instead.
+        /// range gives 875×450. If any step fails, the export gets the error, so no blank image is
+        /// saved in place of the chart.
         /// </summary>
         private Bitmap CartImageSave
         {
             get {
-                try
+                using (var chart = RenderChart())
+                using (var legend = RenderLegend())
+                using (var range = RenderRange())
                 {
-                    var chart = RenderChart();
-                    var legend = RenderLegend();
-                    var range = RenderRange();
                     var height = chart.Height + legend.Height + range.Height;
                     var width = chart.Width;
                     var img = new Bitmap(width, height);
-                    var g = Graphics.FromImage(img);
-                    System.Drawing.Pen borderColor = new System.Drawing.Pen(System.Drawing.Color.White, 2);
-                    g.DrawRectangle(borderColor, 0, 0, width, height);
-                    g.DrawImageUnscaled(chart, new System.Drawing.Point(0, 0));
-                    g.DrawImageUnscaled(legend, new System.Drawing.Point(0, chart.Height));
-                    g.DrawImageUnscaled(range, new System.Drawing.Point(0, chart.Height + legend.Height));
+                    using (var g = Graphics.FromImage(img))
+                    using (System.Drawing.Pen borderColor = new System.Drawing.Pen(System.Drawing.Color.White, 2))
+                    {
+                        g.DrawRectangle(borderColor, 0, 0, width, height);
+                        g.DrawImageUnscaled(chart, new System.Drawing.Point(0, 0));
+                        g.DrawImageUnscaled(legend, new System.Drawing.Point(0, chart.Height));
+                        g.DrawImageUnscaled(range, new System.Drawing.Point(0, chart.Height + legend.Height));
+                    }
 
-                    return img;
-                }
-                catch
-                {                    
-                    Bitmap img = new Bitmap(875, 450);                    
                     return img;
                 }
             }
@@ -575,7 +589,10 @@ namespace MCD200Report.ViewModel
                     // FilterIndex is 1-based and follows the order of the filter string: 2 is BMP,
                     // 3 is JPEG, and anything else is PNG.
                     var format = save.FilterIndex == 2 ? ImageFormat.Bmp : save.FilterIndex == 3 ? ImageFormat.Jpeg : ImageFormat.Png;
-                    CartImageSave.Save(save.FileName, format);
+                    using (var image = CartImageSave)
+                    {
+                        image.Save(save.FileName, format);
+                    }
                 }
             }
             catch (System.Exception ex)
@@ -926,18 +943,23 @@ namespace MCD200Report.ViewModel
                                     ChartArea.Refresh();
                                 }
                             }
+                            // The count is read and written on the UI thread, so messages from a
+                            // worker and from the UI thread never lose a count.
                             if (message.Action == TypeAction.RenderStarted)
                             {
-                                Lock++;
+                                Application.Current.Dispatcher.Invoke(new Action(() => Lock++));
                             }
                             if (message.Action == TypeAction.RenderCompleted)
                             {
-                                // Stops the count going below zero when a RenderCompleted arrives
-                                // without a matching RenderStarted.
-                                if (Lock > 0)
+                                Application.Current.Dispatcher.Invoke(new Action(() =>
                                 {
-                                    Lock--;
-                                }
+                                    // Stops the count going below zero when a RenderCompleted arrives
+                                    // without a matching RenderStarted.
+                                    if (Lock > 0)
+                                    {
+                                        Lock--;
+                                    }
+                                }));
                             }
                             break;
                         case TypeSender.AnalyticsArea:
@@ -1054,7 +1076,8 @@ namespace MCD200Report.ViewModel
 
                 if (CurrentProject != null)
                 {
-                    CurrentProject.LeftTab = new ExpanderSettings(IsExpandedPanel, _panelWidth);
+                    // While collapsed, the project keeps the expanded width held in _width.
+                    CurrentProject.LeftTab = new ExpanderSettings(IsExpandedPanel, IsExpandedPanel ? _panelWidth : _width);
                 }
                 Console.WriteLine(string.Format("{0} {1}", PanelWidth.Value, PanelWidth.GridUnitType));
             }
@@ -1120,19 +1143,17 @@ namespace MCD200Report.ViewModel
             {
                 // The value is written on the UI thread and the call waits for it, because the
                 // busy indicator is a UI element and the message handlers may run on a worker
-                // thread, as the open-project task does.
-                lock (_sync)
+                // thread, as the open-project task does. No lock is held while waiting, so a
+                // render message handled on the UI thread meanwhile cannot deadlock with it.
+                Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    Application.Current.Dispatcher.BeginInvoke(new Action(() =>
-                    {
-                        _lock = value;
-                        // _busyIndicator is static and is set only in OnInitialized; a render
-                        // message that arrives before the indicator is initialized reaches a null
-                        // reference here.
-                        _busyIndicator.IsBusy = _lock > 0;
-                        _busyIndicator.InvalidateVisual();
-                    })).Wait();
-                }
+                    _lock = value;
+                    // _busyIndicator is static and is set only in OnInitialized; a render
+                    // message that arrives before the indicator is initialized reaches a null
+                    // reference here.
+                    _busyIndicator.IsBusy = _lock > 0;
+                    _busyIndicator.InvalidateVisual();
+                }));
             }
         }
 
@@ -1389,7 +1410,7 @@ namespace MCD200Report.ViewModel
 
                 if (CurrentProject != null)
                 {
-                    CurrentProject.BottomTab = new ExpanderSettings(IsExpandedAnalytics, _analyticsHeight);
+                    CurrentProject.BottomTab = new ExpanderSettings(IsExpandedAnalytics, IsExpandedAnalytics ? _analyticsHeight : _height);
                 }
 
                 Console.WriteLine(string.Format("{0} {1}", AnalyticsHeight.Value, AnalyticsHeight.GridUnitType));

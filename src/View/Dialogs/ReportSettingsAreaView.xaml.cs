@@ -57,7 +57,7 @@ namespace MCD200Report.View.Dialogs {
         /// <returns></returns>
         private bool Validate(string text) {
             var regularExpChosenSymbols =
-                new Regex(@"[A-Za-zА-Яа-яёЁ0-9!«»#№%:?&;^*()-_+=\|/'"".,\s]*");
+                new Regex(@"[A-Za-zА-Яа-яёЁ0-9!«»#№%:?&;^*()\-_+=\|/'"".,\s]*");
             Match match = regularExpChosenSymbols.Match(text);
 
             // The pattern ends in '*', so Match succeeds even with an empty match; requiring

@@ -103,29 +103,32 @@ namespace MCD200Report.ViewModel.Dialogs
             {
                 try
                 {
-                    Bitmap bmpChart = RenderChart();
-                    Bitmap bmpLegend = RenderLegend();
-                    Bitmap bmpRange = RenderRange();
-                    // Each strip is drawn at its natural size, so the page is as wide as the chart
-                    // (always 875 after RenderChart). The extra 20 leaves a 10-pixel gap below the
-                    // chart and 10 more at the bottom; legend and range sit one above the other.
-                    int height = bmpChart.Height + bmpLegend.Height + bmpRange.Height + 20;
-                    int width = bmpChart.Width;
+                    using (Bitmap bmpChart = RenderChart())
+                    using (Bitmap bmpLegend = RenderLegend())
+                    using (Bitmap bmpRange = RenderRange())
+                    {
+                        // Each strip is drawn at its natural size, so the page is as wide as the chart
+                        // (always 875 after RenderChart). The extra 20 leaves a 10-pixel gap below the
+                        // chart and 10 more at the bottom; legend and range sit one above the other.
+                        int height = bmpChart.Height + bmpLegend.Height + bmpRange.Height + 20;
+                        int width = bmpChart.Width;
 
-                    Bitmap newMap = new Bitmap(width, height);
-                    // next get a graphics object from the new image
-                    Graphics g = Graphics.FromImage(newMap);
+                        Bitmap newMap = new Bitmap(width, height);
+                        // next get a graphics object from the new image
+                        using (Graphics g = Graphics.FromImage(newMap))
+                        {
+                            // next draw the three images into it
+                            g.DrawImageUnscaled(bmpChart, new System.Drawing.Point(0, 0));
+                            g.DrawImageUnscaled(bmpLegend, new System.Drawing.Point(0, bmpChart.Height + 10));
+                            g.DrawImageUnscaled(bmpRange, new System.Drawing.Point(0, bmpChart.Height + bmpLegend.Height + 10));
+                        }
 
-                    // next draw the three images into it
-                    g.DrawImageUnscaled(bmpChart, new System.Drawing.Point(0, 0));
-                    g.DrawImageUnscaled(bmpLegend, new System.Drawing.Point(0, bmpChart.Height + 10));
-                    g.DrawImageUnscaled(bmpRange, new System.Drawing.Point(0, bmpChart.Height + bmpLegend.Height + 10));
-
-                    // The composite is turned a quarter turn so it can fill a portrait page lying
-                    // on its side; FormatReport sets the chart title to a 90-degree angle to
-                    // match.
-                    newMap.RotateFlip(RotateFlipType.Rotate270FlipNone);
-                    return newMap;
+                        // The composite is turned a quarter turn so it can fill a portrait page lying
+                        // on its side; FormatReport sets the chart title to a 90-degree angle to
+                        // match.
+                        newMap.RotateFlip(RotateFlipType.Rotate270FlipNone);
+                        return newMap;
+                    }
                 }
                 catch
                 {
@@ -145,10 +148,13 @@ namespace MCD200Report.ViewModel.Dialogs
                   _project.Reporting.LegendImagePath);
             // The legend is first written to disk and then read back. The ".png" suffix is
             // stripped from the path before the call and a file with that suffix is then opened,
-            // so SaveToPng has to add the extension itself.
-            ChartAreaViewModel.SaveToPng(ChartAreaViewModel.Legend, new Size(ChartAreaViewModel.Legend.ActualWidth, ChartAreaViewModel.Legend.ActualHeight), path.Replace(".png", ""));
-            var bmp = new Bitmap(path);
-            return bmp;
+            // so SaveToPng has to add the extension itself. The on-screen size is read on the UI
+            // thread, as layout may run on a worker, and the image is copied so the file is released.
+            ChartAreaViewModel.SaveToPng(ChartAreaViewModel.Legend, Application.Current.Dispatcher.Invoke(() => new Size(ChartAreaViewModel.Legend.ActualWidth, ChartAreaViewModel.Legend.ActualHeight)), path.Replace(".png", ""));
+            using (var bmp = new Bitmap(path))
+            {
+                return new Bitmap(bmp);
+            }
         }
 
         private Bitmap RenderRange()
@@ -156,9 +162,11 @@ namespace MCD200Report.ViewModel.Dialogs
             var path = Path.Combine(
                   Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                   _project.Reporting.RangeImagePath);
-            ChartAreaViewModel.SaveToPng(ChartAreaViewModel.Range, new Size(ChartAreaViewModel.Range.ActualWidth, ChartAreaViewModel.Range.ActualHeight), path.Replace(".png", ""));
-            var bmp = new Bitmap(path);
-            return bmp;
+            ChartAreaViewModel.SaveToPng(ChartAreaViewModel.Range, Application.Current.Dispatcher.Invoke(() => new Size(ChartAreaViewModel.Range.ActualWidth, ChartAreaViewModel.Range.ActualHeight)), path.Replace(".png", ""));
+            using (var bmp = new Bitmap(path))
+            {
+                return new Bitmap(bmp);
+            }
         }
 
         private Bitmap RenderChart()
@@ -166,11 +174,13 @@ namespace MCD200Report.ViewModel.Dialogs
             var path = Path.Combine(
                   Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                   _project.Reporting.ChartImagePath);
-            ChartAreaViewModel.SaveToPng(ChartAreaViewModel.Chart, new Size(ChartAreaViewModel.Chart.ActualWidth, ChartAreaViewModel.Chart.ActualHeight), path.Replace(".png", ""));
+            ChartAreaViewModel.SaveToPng(ChartAreaViewModel.Chart, Application.Current.Dispatcher.Invoke(() => new Size(ChartAreaViewModel.Chart.ActualWidth, ChartAreaViewModel.Chart.ActualHeight)), path.Replace(".png", ""));
             // The chart is always rescaled to 875 by 400 pixels, whatever the on-screen size was,
             // so the report layout does not depend on the window size.
-            var bmp = new Bitmap(new Bitmap(path), 875, 400);
-            return bmp;
+            using (var bmp = new Bitmap(path))
+            {
+                return new Bitmap(bmp, 875, 400);
+            }
         }
 
         #endregion
@@ -245,9 +255,9 @@ namespace MCD200Report.ViewModel.Dialogs
                 rpt.Fields["FldGrValue"].Top = rpt.Fields["FldGrValue"].Top + top;
                 rpt.Fields["FldGrName"].Text = _project.Reporting.ChartName;
                 rpt.Fields["FldGrValue"].Picture = CartImageSave;
-                // The returned top is the chart title's new top plus a full 14000 band. A header
-                // band therefore pushes the chart block down by its 14000.
-                top += rpt.Fields["FldGrName"].Top;
+                // The returned top is the chart title's new top, which already holds the running
+                // top, plus a full 14000 band.
+                top = rpt.Fields["FldGrName"].Top;
                 top+= 14000;
             }
             return top;
@@ -558,10 +568,9 @@ namespace MCD200Report.ViewModel.Dialogs
             top = BuildLimit(rpt, top);
            
             PageCounts = _rep.C1Document.Pages.Count;
-            // rrest is the distance to the next multiple of 14000. Convert.ToInt32 rounds, so for
-            // example top 20000 gives (1+1)*14000-20000 = 8000, while top 22000 rounds to 2 and
-            // gives 20000. The remainder can then be more than one band.
-            var rrest = (Convert.ToInt32(top / 14000) + 1) * 14000 - top;
+            // rrest is the distance to the next multiple of 14000. For example top 20000 gives
+            // (1+1)*14000-20000 = 8000, and top 22000 gives 6000.
+            var rrest = ((int)(top / 14000) + 1) * 14000 - top;
             if (rpt.Fields["FieldTable"].Top + rpt.Fields["FieldTable"].Height + rpt.Fields["FieldTableLine1"].Height + rpt.Fields["FieldTableLine2"].Height < rrest)
             {
                 // The number of rows that fit in the remaining space after the table title, less 3
@@ -571,8 +580,11 @@ namespace MCD200Report.ViewModel.Dialogs
             }
             else
             {
-                // When not even the title and one row fit, the table moves to the next band.
+                // When not even the title and one row fit, the table moves to the next band, where
+                // the rows that fit a whole band go on its first page.
                 top+=rrest;
+                TableChellsCount = Convert.ToInt32((14000 - rpt.Fields["FieldTable"].Top - rpt.Fields["FieldTable"].Height) /
+                                                   rpt.Fields["FieldTableLine2"].Height) - 3;
             }
 
             top = BuildTable(rpt, top, 0, false);
@@ -592,7 +604,7 @@ namespace MCD200Report.ViewModel.Dialogs
                                // thread.
                                System.Threading.Thread.Sleep(15000);
                                FormatReport(_rep);
-                               Application.Current.Dispatcher.BeginInvoke(new Action(() =>
+                               Application.Current.Dispatcher.Invoke(new Action(() =>
                                {
                                    // GetReportNew only adds the remaining table pages when
                                    // GridEnabled is set, so the passed document is replaced by the
@@ -606,8 +618,13 @@ namespace MCD200Report.ViewModel.Dialogs
                                     pdOut.PrintDocument(_reportDocumentsPrint.DocumentPaginator, string.Format("{0} printing", "График FENMEREX МСД200"));
                                     IsBusy = false;
                                 }
-                               })).Wait();
-                           });
+                               }));
+                           }).ContinueWith(task =>
+                           {
+                               // A layout or print failure ends the busy state and is shown.
+                               IsBusy = false;
+                               HelperDialogsView.CallError(Resources.Resource.MessageErrorInPrintReport, task.Exception.InnerException, false);
+                           }, System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
         }
 
 
