@@ -1962,11 +1962,7 @@ namespace MCD200Report.ViewModel
             if (Chart != null)
             {
                 SaveToPng(Chart, new Size(Chart.ActualWidth + 5, Chart.ActualHeight + 5), patch1.Replace(".png", ""));
-                // A copy, so the file is not held open and the next export can rewrite it.
-                using (var file = new System.Drawing.Bitmap(patch1))
-                {
-                    chartImage = new System.Drawing.Bitmap(file);
-                }
+                chartImage = LoadImageCopy(patch1);
                 width = chartImage.Width;
                 height = chartImage.Height;
             }
@@ -1974,10 +1970,7 @@ namespace MCD200Report.ViewModel
             if (Legend != null)
             {
                 SaveToPng(Legend, new Size(Legend.ActualWidth + 5, Legend.ActualHeight + 5), patch2.Replace(".png", ""));
-                using (var file = new System.Drawing.Bitmap(patch2))
-                {
-                    legendImage = new System.Drawing.Bitmap(file);
-                }
+                legendImage = LoadImageCopy(patch2);
                 // The legend is drawn 50 pixels below the chart, inside a two-pixel frame.
                 using (var framed = new System.Drawing.Bitmap(width, legendImage.Height + 55))
                 using (var graphics = System.Drawing.Graphics.FromImage(framed))
@@ -2006,6 +1999,17 @@ namespace MCD200Report.ViewModel
                 canvas.Save();
             }
             return result;
+        }
+
+        /// <summary>
+        /// Reads an image file into a copy and releases the file, so the next save can rewrite it.
+        /// </summary>
+        public static System.Drawing.Bitmap LoadImageCopy(string fileName)
+        {
+            using (var file = new System.Drawing.Bitmap(fileName))
+            {
+                return new System.Drawing.Bitmap(file);
+            }
         }
 
         /// <summary>

@@ -454,22 +454,14 @@ namespace MCD200Report.ViewModel
             var filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), CurrentProject.Reporting.LegendImagePath);
             // ".png" is stripped because SaveToPng adds it back.
             ChartAreaViewModel.SaveToPng(ChartAreaViewModel.Legend, new System.Windows.Size(ChartAreaViewModel.Legend.ActualWidth, ChartAreaViewModel.Legend.ActualHeight), filePath.Replace(".png", ""));
-            // Each image is copied from the file and the file released, so the next export can
-            // rewrite it.
-            using (var legend = new Bitmap(filePath))
-            {
-                return new Bitmap(legend);
-            }
+            return ChartAreaViewModel.LoadImageCopy(filePath);
         }
 
         private Bitmap RenderRange()
         {
             var filePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), CurrentProject.Reporting.RangeImagePath);
            ChartAreaViewModel.SaveToPng(ChartAreaViewModel.Range, new System.Windows.Size(ChartAreaViewModel.Range.ActualWidth, ChartAreaViewModel.Range.ActualHeight), filePath.Replace(".png", ""));
-            using (var range = new Bitmap(filePath))
-            {
-                return new Bitmap(range);
-            }
+            return ChartAreaViewModel.LoadImageCopy(filePath);
         }
 
         private Bitmap RenderChart()
@@ -478,10 +470,7 @@ namespace MCD200Report.ViewModel
             ChartAreaViewModel.SaveToPng(ChartAreaViewModel.Chart, new System.Windows.Size(ChartAreaViewModel.Chart.ActualWidth, ChartAreaViewModel.Chart.ActualHeight), filePath.Replace(".png", ""));
             // The bitmap is copied from the one loaded from file, so the result does not depend on
             // that first bitmap.
-            using (var chart = new Bitmap(filePath))
-            {
-                return new Bitmap(chart);
-            }
+            return ChartAreaViewModel.LoadImageCopy(filePath);
         }
 
         /// <summary>
@@ -751,7 +740,6 @@ namespace MCD200Report.ViewModel
         private AnalyticsAreaViewModel _analyticsArea;
         private GridAreaViewModel _gridArea;
 
-        private readonly object _sync = new object();
         private int _lock;
         private static BusyIndicator _busyIndicator;
         private bool _updateFromIsExpandedProperty;

@@ -149,12 +149,9 @@ namespace MCD200Report.ViewModel.Dialogs
             // The legend is first written to disk and then read back. The ".png" suffix is
             // stripped from the path before the call and a file with that suffix is then opened,
             // so SaveToPng has to add the extension itself. The on-screen size is read on the UI
-            // thread, as layout may run on a worker, and the image is copied so the file is released.
+            // thread, as layout may run on a worker.
             ChartAreaViewModel.SaveToPng(ChartAreaViewModel.Legend, Application.Current.Dispatcher.Invoke(() => new Size(ChartAreaViewModel.Legend.ActualWidth, ChartAreaViewModel.Legend.ActualHeight)), path.Replace(".png", ""));
-            using (var bmp = new Bitmap(path))
-            {
-                return new Bitmap(bmp);
-            }
+            return ChartAreaViewModel.LoadImageCopy(path);
         }
 
         private Bitmap RenderRange()
@@ -163,10 +160,7 @@ namespace MCD200Report.ViewModel.Dialogs
                   Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                   _project.Reporting.RangeImagePath);
             ChartAreaViewModel.SaveToPng(ChartAreaViewModel.Range, Application.Current.Dispatcher.Invoke(() => new Size(ChartAreaViewModel.Range.ActualWidth, ChartAreaViewModel.Range.ActualHeight)), path.Replace(".png", ""));
-            using (var bmp = new Bitmap(path))
-            {
-                return new Bitmap(bmp);
-            }
+            return ChartAreaViewModel.LoadImageCopy(path);
         }
 
         private Bitmap RenderChart()
