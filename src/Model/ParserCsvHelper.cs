@@ -8,8 +8,8 @@ namespace MCD200Report.Model
 {
     public class ParserCsvHelper
     {        
-        private static readonly Regex RegX = new Regex(@"E\s+(0x[0-9a-fA-F]{2})", RegexOptions.Compiled | RegexOptions.Singleline);
-        private static readonly Regex RegS = new Regex(@"#[0-9a-fA-F]{32}#", RegexOptions.Compiled | RegexOptions.Singleline);
+        private static readonly Regex ErrorValueRegex = new Regex(@"E\s+(0x[0-9a-fA-F]{2})", RegexOptions.Compiled | RegexOptions.Singleline);
+        private static readonly Regex SignatureRegex = new Regex(@"#[0-9a-fA-F]{32}#", RegexOptions.Compiled | RegexOptions.Singleline);
 
         /// <summary>
         /// Expects exactly "yyyy_MM_dd" in the invariant culture, so "2015_03_07" gives 7 March
@@ -46,11 +46,11 @@ namespace MCD200Report.Model
                     // добавление
                     for (int i = 0; i < chNames.Count; i++)
                     {
-                        // A last field matching RegS ends the header scan and never becomes a
+                        // A last field matching SignatureRegex ends the header scan and never becomes a
                         // channel.
                         if (i == chNames.Count - 1)
                         {
-                            if (RegS.Match(chNames.Last()).Success)
+                            if (SignatureRegex.Match(chNames.Last()).Success)
                             {
                                 return;
                             }                           
@@ -93,7 +93,7 @@ namespace MCD200Report.Model
             {
                 if (i == data.Length - 1)
                 {
-                    if (RegS.Match(data.Last()).Success)
+                    if (SignatureRegex.Match(data.Last()).Success)
                     {
                         return;
                     }                    
@@ -101,7 +101,7 @@ namespace MCD200Report.Model
 
                 // Column i goes to the channel whose Number is i as text. First throws if no such
                 // channel exists.
-                var jx = channels.First(x => x.Number.Equals(i.ToString()));
+                var channel = channels.First(x => x.Number.Equals(i.ToString()));
                 var raw = data[i];
                 int value;
                 float floating;
@@ -111,15 +111,15 @@ namespace MCD200Report.Model
                 // entry holding the raw text.
                 if (int.TryParse(raw, out value))
                 {
-                    jx.Values.Add(new ChannelValue { TimeStamp = time, Value = value, ValueType = typeof(int) });
+                    channel.Values.Add(new ChannelValue { TimeStamp = time, Value = value, ValueType = typeof(int) });
                 }
                 else if (float.TryParse(raw.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out floating))
                 {
-                    jx.Values.Add(new ChannelValue { TimeStamp = time, Value = floating, ValueType = typeof(float) });
+                    channel.Values.Add(new ChannelValue { TimeStamp = time, Value = floating, ValueType = typeof(float) });
                 }
                 else
                 {
-                    jx.Values.Add(new ChannelValue { TimeStamp = time, IsError = true, ErrorCode = 0, ErrorDescription = raw });
+                    channel.Values.Add(new ChannelValue { TimeStamp = time, IsError = true, ErrorCode = 0, ErrorDescription = raw });
                 }
             }           
         }
@@ -129,12 +129,12 @@ namespace MCD200Report.Model
         /// </summary>
         public static void SetZeroInErrorChannels(IEnumerable<ChannelData> channels)
         {
-            foreach (var jx in channels.Where(ch => ch.Values.Any()))
+            foreach (var channel in channels.Where(ch => ch.Values.Any()))
             {
                 /*проверка, если все значеения ошибочны, то явно добавляем в последний элемент                     канала значение 0,  иначе данный канал всегда будет == 0!*/                
-                if (jx.Values.All(val => val.IsError))
+                if (channel.Values.All(val => val.IsError))
                 {
-                    var last = jx.Values.Last();
+                    var last = channel.Values.Last();
                     last.IsError = false;
                     last.Value = 0;
                     last.ValueType = typeof(int);

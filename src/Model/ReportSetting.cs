@@ -67,7 +67,7 @@ namespace MCD200Report.Model
       /// </summary>
       public List<ReportHeaderItem> Header { get; private set; }
 
-      public Bitmap CartImage { get; set; }
+      public Bitmap ChartImage { get; set; }
 
       #region Chart
 

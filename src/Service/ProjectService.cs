@@ -809,14 +809,14 @@ namespace MCD200Report.Service
                 // float and its values fall within 0..65535; such a channel gets the mask 65535
                 // (all sixteen bits). If no archive holds the channel, Min and Max of the empty
                 // nullable sequence give null, the comparisons are false, and the mask becomes null.
-                var type = pType.Contains(typeof(float)) == false && pMin >= 0 && pMax <= 65535
+                var mask = pType.Contains(typeof(float)) == false && pMin >= 0 && pMax <= 65535
                                        ? 65535
                                        : (int?)null;
 
                 // The channel had a mask before but no longer qualifies, so its bit sub-channels
                 // ("N.b") are removed from every archive. The new mask is assigned below in either
                 // case.
-                if (channel.MaskValue != null && type == null)
+                if (channel.MaskValue != null && mask == null)
                 {
                     foreach (var arc in project.Archives)
                     {
@@ -830,7 +830,7 @@ namespace MCD200Report.Service
                         }
                     }
                 }
-                channel.MaskValue = type;
+                channel.MaskValue = mask;
             }
         }
         
@@ -874,8 +874,8 @@ namespace MCD200Report.Service
 
         private void LoadProjectFromXml(Project prj, XElement rootElement)
         {
-            var cells = rootElement.Element("Channels");
-            var files = rootElement.Element("Archives");
+            var channelsElement = rootElement.Element("Channels");
+            var archivesElement = rootElement.Element("Archives");
             var leftTab = rootElement.Element("LeftTab");
             if (leftTab == null)
             {
@@ -916,10 +916,10 @@ namespace MCD200Report.Service
             prj.AutoCorrect = (bool)rootElement.Element("AutoCorrect");
             prj.MaxNumbersError = (int) rootElement.Element("MaxNumbersError");
 
-            if (cells != null)
+            if (channelsElement != null)
             {
                 var channels =
-                    cells.Descendants("Item")
+                    channelsElement.Descendants("Item")
                          .Select(a => new ChannelSetting
                              {
                                  Name = (string)a.Element("Name"),
@@ -976,9 +976,9 @@ namespace MCD200Report.Service
                 }
             }
 
-            if (files != null)
+            if (archivesElement != null)
             {
-                var paths = files.Descendants("Item").Select(a => (string)a.Element("FileNamePath"));
+                var paths = archivesElement.Descendants("Item").Select(a => (string)a.Element("FileNamePath"));
 
                 foreach (var path in paths)
                 {

@@ -12,7 +12,7 @@ namespace MCD200Report.UIService
         /// <summary>
         /// Язык окна; не задан - язык по умолчанию.
         /// </summary>
-        public XmlLanguage _Languages { get; set; }
+        public XmlLanguage Language { get; set; }
 
         public bool? ShowDialogNoResize(string title, FrameworkElement view, WindowStyle style)
         {
@@ -40,7 +40,7 @@ namespace MCD200Report.UIService
                 WindowStartupLocation = WindowStartupLocation.CenterOwner,
                 Owner = Application.Current.MainWindow
             };
-            if (_Languages != null) window.Language = _Languages;
+            if (Language != null) window.Language = Language;
 
             Messenger.Default.Register<CloseViewMessage>(window, message =>
             {

@@ -25,11 +25,11 @@ namespace MCD200Report.View
         /// run time; renaming it in the model compiles but throws RuntimeBinderException on the
         /// first event.
         /// </summary>
-        private void Vline_OnDataPointChangedataPointChanged(object sender, EventArgs e)
+        private void Vline_OnDataPointChanged(object sender, EventArgs e)
         {
             // The null check drops events raised before DataContext is set, such as Initialized,
             // which fires during InitializeComponent, so those calls never reach the model.
-            if (DataContext != null) { ((dynamic)DataContext).OnDataPointChangedataPointChanged(sender, e); };
+            if (DataContext != null) { ((dynamic)DataContext).OnDataPointChanged(sender, e); };
         }
 
         private void C1Chart1_OnInitialized(object sender, EventArgs e)

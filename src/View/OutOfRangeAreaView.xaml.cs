@@ -80,7 +80,7 @@ namespace MCD200Report.View
 
                     if (viewModel != null)
                     {
-                        viewModel.OnEnterKey1(sender, e);
+                        viewModel.OnUpperBoundaryEnterKey(sender, e);
                     }
                 }
 
@@ -106,7 +106,7 @@ namespace MCD200Report.View
 
                     if (viewModel != null)
                     {
-                        viewModel.OnEnterKey2(sender, e);
+                        viewModel.OnLowerBoundaryEnterKey(sender, e);
                     }
                 }
             }
@@ -125,7 +125,7 @@ namespace MCD200Report.View
                 {
                     // A lost focus commits the same way as Enter, so a value is committed even
                     // when the user clicks away.
-                    viewModel.OnEnterKey1(sender, EventArgs.Empty);
+                    viewModel.OnUpperBoundaryEnterKey(sender, EventArgs.Empty);
                 }
             }
         }
@@ -141,7 +141,7 @@ namespace MCD200Report.View
 
                 if (viewModel != null)
                 {
-                    viewModel.OnEnterKey2(sender, EventArgs.Empty);
+                    viewModel.OnLowerBoundaryEnterKey(sender, EventArgs.Empty);
                 }
             }
         }

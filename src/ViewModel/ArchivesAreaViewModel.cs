@@ -118,11 +118,11 @@ namespace MCD200Report.ViewModel
             {
                 // Если canNumber.битNumber и была выбрана битовая фильтрация, то разбиваем
                 // значения отдельного канала, записывая 0 и 1
-                var parent = setting.Number.IndexOf(".", StringComparison.Ordinal);
-                var number = setting.Number.Substring(0, parent);
+                var dotIndex = setting.Number.IndexOf(".", StringComparison.Ordinal);
+                var number = setting.Number.Substring(0, dotIndex);
                 // Number is "parent.bit", so "3.5" gives parent "3" and bit 5; a non-numeric part
                 // after the first dot makes int.Parse throw.
-                var order = int.Parse(setting.Number.Substring(parent + 1));
+                var order = int.Parse(setting.Number.Substring(dotIndex + 1));
 
                 foreach (Archive archive in project.Archives)
                 {

@@ -58,7 +58,7 @@ namespace MCD200Report.ViewModel
         }
 
         private ChannelItemViewModel _selectedChannel;
-        private ObservableCollection<ColorItem> _colorPicker2;
+        private ObservableCollection<ColorItem> _standardColors;
       
         private ICommand _choiceCommand;
         private ICommand _setColorCommand;
@@ -225,21 +225,21 @@ namespace MCD200Report.ViewModel
             }            
         }
 
-        public ObservableCollection<ColorItem> ColorPicker2
+        public ObservableCollection<ColorItem> StandardColors
         {
             get
             {
                 // Each read builds a new collection from _colors, so whatever value was last set
                 // is replaced.
-                _colorPicker2 = new ObservableCollection<ColorItem>();
+                _standardColors = new ObservableCollection<ColorItem>();
                 foreach(var col in _colors)
-                    _colorPicker2.Add(new ColorItem(col,col.ToString()));
-                return _colorPicker2;
+                    _standardColors.Add(new ColorItem(col,col.ToString()));
+                return _standardColors;
             }
 
             set
             {
-                _colorPicker2 = value;
+                _standardColors = value;
             }
         }
 

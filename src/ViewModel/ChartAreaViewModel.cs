@@ -1143,14 +1143,14 @@ namespace MCD200Report.ViewModel
             System.Windows.Application.Current.Dispatcher.BeginInvoke(new Action(
             () =>
             {
-                string gapSuffix = GetGap(area);
+                string gapPrefix = GetGap(area);
                 var chart = GetChart(area);
 
                 for (var i = 0; i < chart.View.Layers.Count; i++)
                 {
                     var layer = chart.View.Layers[i];
                     var panel = layer as ChartPanel;
-                    if (panel == null || !panel.Name.StartsWith(gapSuffix)) continue;
+                    if (panel == null || !panel.Name.StartsWith(gapPrefix)) continue;
                     chart.View.Layers.Remove(layer);
                     i = -1;
                 }
@@ -1160,7 +1160,7 @@ namespace MCD200Report.ViewModel
         private void Gaps(ChartArea area)
         {
             var chart = GetChart(area);
-            var gapSuffix = GetGap(area);
+            var gapPrefix = GetGap(area);
             var alpha = area == ChartArea.Main ? 100: 255;
 
             if (chart != null && chart.Data.Children.Count > 0)
@@ -1169,7 +1169,7 @@ namespace MCD200Report.ViewModel
 
                 foreach (var gap in gaps)
                 {
-                    DrawGap(gap, chart, gapSuffix, alpha);
+                    DrawGap(gap, chart, gapPrefix, alpha);
                 }
                 InvalidateGaps(area);
             }
@@ -1520,7 +1520,7 @@ namespace MCD200Report.ViewModel
             }
         }
 
-        public void DataPointTrankuater()
+        public void ResetDataPoints()
         {
             for (var i = 0; i < _legendItems.Count; i++)
             {
@@ -1565,7 +1565,7 @@ namespace MCD200Report.ViewModel
             }
         }
 
-        public void OnDataPointChangedataPointChanged(object sender, EventArgs e)
+        public void OnDataPointChanged(object sender, EventArgs e)
         {
             var dp = (ChartPanelObject) sender;
             if (Chart != null && dp != null)
@@ -1950,7 +1950,7 @@ namespace MCD200Report.ViewModel
         /// <summary>
         /// Собирает изображение графика и легенды в одну картинку.
         /// </summary>
-        public System.Drawing.Bitmap CartImage(string patch1, string patch2)
+        public System.Drawing.Bitmap ChartImage(string chartPath, string legendPath)
         {
             // A 96-pixel placeholder marks a part that was not captured. Only images wider than 96
             // are drawn into the result.
@@ -1961,16 +1961,16 @@ namespace MCD200Report.ViewModel
 
             if (Chart != null)
             {
-                SaveToPng(Chart, new Size(Chart.ActualWidth + 5, Chart.ActualHeight + 5), patch1.Replace(".png", ""));
-                chartImage = LoadImageCopy(patch1);
+                SaveToPng(Chart, new Size(Chart.ActualWidth + 5, Chart.ActualHeight + 5), chartPath.Replace(".png", ""));
+                chartImage = LoadImageCopy(chartPath);
                 width = chartImage.Width;
                 height = chartImage.Height;
             }
 
             if (Legend != null)
             {
-                SaveToPng(Legend, new Size(Legend.ActualWidth + 5, Legend.ActualHeight + 5), patch2.Replace(".png", ""));
-                legendImage = LoadImageCopy(patch2);
+                SaveToPng(Legend, new Size(Legend.ActualWidth + 5, Legend.ActualHeight + 5), legendPath.Replace(".png", ""));
+                legendImage = LoadImageCopy(legendPath);
                 // The legend is drawn 50 pixels below the chart, inside a two-pixel frame.
                 using (var framed = new System.Drawing.Bitmap(width, legendImage.Height + 55))
                 using (var graphics = System.Drawing.Graphics.FromImage(framed))

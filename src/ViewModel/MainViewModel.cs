@@ -39,7 +39,7 @@ namespace MCD200Report.ViewModel
         private readonly IProjectService _prjService;
         private readonly IDataService _dataService;
 
-        private XmlLanguage Languager = XmlLanguage.GetLanguage("ru-RU");
+        private XmlLanguage _language = XmlLanguage.GetLanguage("ru-RU");
 
         #region Commands
 
@@ -479,7 +479,7 @@ namespace MCD200Report.ViewModel
         /// range gives 875×450. If any step fails, the export gets the error, so no blank image is
         /// saved in place of the chart.
         /// </summary>
-        private Bitmap CartImageSave
+        private Bitmap ChartImageSave
         {
             get {
                 using (var chart = RenderChart())
@@ -569,7 +569,7 @@ namespace MCD200Report.ViewModel
         {
             try
             {
-                ChartArea.DataPointTrankuater();
+                ChartArea.ResetDataPoints();
                 var save = new System.Windows.Forms.SaveFileDialog();
                 save.FileName = CurrentProject.Name;
                 save.Filter = "PNG|*.png|BMP|*.bmp|JPEG|*.jpg";
@@ -578,7 +578,7 @@ namespace MCD200Report.ViewModel
                     // FilterIndex is 1-based and follows the order of the filter string: 2 is BMP,
                     // 3 is JPEG, and anything else is PNG.
                     var format = save.FilterIndex == 2 ? ImageFormat.Bmp : save.FilterIndex == 3 ? ImageFormat.Jpeg : ImageFormat.Png;
-                    using (var image = CartImageSave)
+                    using (var image = ChartImageSave)
                     {
                         image.Save(save.FileName, format);
                     }
@@ -614,7 +614,7 @@ namespace MCD200Report.ViewModel
             {
                 var autoCorrectVm = new AutoCorrectSettingsViewModel(CurrentProject);
                 AutoCorrectSettingsView autoCorrect = new AutoCorrectSettingsView() { DataContext = autoCorrectVm };
-                var windowsService = new WindowService() { _Languages = this.Languager };
+                var windowsService = new WindowService() { Language = this._language };
                 bool? dialogResult = windowsService.ShowDialogNoResize(Resource.MessageConfigureAutoCorrection, autoCorrect, WindowStyle.ToolWindow);
                 // Only a confirmed dialog applies the auto-correction. Closing or cancelling the
                 // dialog resets it.
@@ -660,7 +660,7 @@ namespace MCD200Report.ViewModel
             {
                 var gridVm = new GridLinesViewModel(CurrentProject);
                 GridLinesView grid = new GridLinesView() { DataContext = gridVm };
-                var windowsService = new WindowService() { _Languages = this.Languager };
+                var windowsService = new WindowService() { Language = this._language };
                 windowsService.ShowDialogNoResize("Настройка количества линий сетки графика", grid, WindowStyle.ToolWindow);
                 // Grid line settings take effect through a visible-range redraw.
                 Messenger.Default.Send(new MessageVm(TypeSender.ChartArea, TypeAction.VisibleRangeChanged));
@@ -692,10 +692,10 @@ namespace MCD200Report.ViewModel
         private void SetRuLocal()
         {
             _isRussianLocal = true;
-            // CultureManager switches the UI resources. Languager is passed to the dialogs that
+            // CultureManager switches the UI resources. _language is passed to the dialogs that
             // are opened later.
             CultureManager.UICulture = new CultureInfo("ru-RU");
-            Languager = XmlLanguage.GetLanguage("ru-RU");
+            _language = XmlLanguage.GetLanguage("ru-RU");
             RaisePropertyChanged(() => IsRussiaLocalisation);
         }
 
@@ -717,7 +717,7 @@ namespace MCD200Report.ViewModel
         {
             _isRussianLocal = false;
             CultureManager.UICulture = new CultureInfo("en");
-            Languager = XmlLanguage.GetLanguage("en-US");
+            _language = XmlLanguage.GetLanguage("en-US");
             RaisePropertyChanged(() => IsRussiaLocalisation);
         }
 
@@ -740,7 +740,7 @@ namespace MCD200Report.ViewModel
         private AnalyticsAreaViewModel _analyticsArea;
         private GridAreaViewModel _gridArea;
 
-        private int _lock;
+        private int _busyCount;
         private static BusyIndicator _busyIndicator;
         private bool _updateFromIsExpandedProperty;
         private bool _isRussianLocal = true;
@@ -935,7 +935,7 @@ namespace MCD200Report.ViewModel
                             // worker and from the UI thread never lose a count.
                             if (message.Action == TypeAction.RenderStarted)
                             {
-                                Application.Current.Dispatcher.Invoke(new Action(() => Lock++));
+                                Application.Current.Dispatcher.Invoke(new Action(() => BusyCount++));
                             }
                             if (message.Action == TypeAction.RenderCompleted)
                             {
@@ -943,9 +943,9 @@ namespace MCD200Report.ViewModel
                                 {
                                     // Stops the count going below zero when a RenderCompleted arrives
                                     // without a matching RenderStarted.
-                                    if (Lock > 0)
+                                    if (BusyCount > 0)
                                     {
-                                        Lock--;
+                                        BusyCount--;
                                     }
                                 }));
                             }
@@ -1121,11 +1121,11 @@ namespace MCD200Report.ViewModel
         /// RenderStarted adds one and RenderCompleted takes one away, so every sender must pair the
         /// two or the indicator stays on.
         /// </summary>
-        private int Lock
+        private int BusyCount
         {
             get
             {
-                return _lock;
+                return _busyCount;
             }
             set
             {
@@ -1135,11 +1135,11 @@ namespace MCD200Report.ViewModel
                 // render message handled on the UI thread meanwhile cannot deadlock with it.
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    _lock = value;
+                    _busyCount = value;
                     // _busyIndicator is static and is set only in OnInitialized; a render
                     // message that arrives before the indicator is initialized reaches a null
                     // reference here.
-                    _busyIndicator.IsBusy = _lock > 0;
+                    _busyIndicator.IsBusy = _busyCount > 0;
                     _busyIndicator.InvalidateVisual();
                 }));
             }

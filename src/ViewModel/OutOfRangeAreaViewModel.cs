@@ -572,7 +572,7 @@ namespace MCD200Report.ViewModel
         /// <summary>
         /// Событие, возникающее при нажатии обработчиком клавиши Enter, для верхней границы.
         /// </summary>
-        public void OnEnterKey1(object sender, EventArgs e)
+        public void OnUpperBoundaryEnterKey(object sender, EventArgs e)
         {
             // Upper limit field. Parsing uses the invariant culture, so only '.' counts as the
             // decimal separator.
@@ -614,7 +614,7 @@ namespace MCD200Report.ViewModel
         /// <summary>
         /// Событие, возникающее при нажатии обработчиком клавиши Enter, для нижней границы.
         /// </summary>
-        public void OnEnterKey2(object sender, EventArgs e)
+        public void OnLowerBoundaryEnterKey(object sender, EventArgs e)
         {
             TextBox tb = (TextBox)sender;
             string value = tb.Text;
@@ -623,7 +623,7 @@ namespace MCD200Report.ViewModel
             double maxValueParsed;
             bool flagMax = Double.TryParse(this.Max, System.Globalization.NumberStyles.Float, CultureInfo.InvariantCulture, out maxValueParsed);
 
-            // Mirror of OnEnterKey1 for the lower limit: accepted when empty or below a parsable
+            // Mirror of OnUpperBoundaryEnterKey for the lower limit: accepted when empty or below a parsable
             // upper limit, otherwise stored with the ranges cleared.
             if (String.IsNullOrEmpty(value) || (flagValue && (!flagMax || valueParsed < maxValueParsed)))
             {

@@ -110,9 +110,9 @@ namespace MCD200Report.ViewModel.Converters
             var value = DateTime.ParseExact(date, TimeMaskWithDate, CultureInfo.InvariantCulture).Ticks;
             for (var i = 0; i < _xValues.Count; i++)
             {
-                var keyValuePair = _xValues[i];
+                var xValue = _xValues[i];
                 // Null entries get the maximum distance, so they are never chosen.
-                double distance = keyValuePair.HasValue ? Math.Abs(_xValues[i].Value.Ticks - value) : double.MaxValue;
+                double distance = xValue.HasValue ? Math.Abs(xValue.Value.Ticks - value) : double.MaxValue;
                 if (distance < nearest)
                 {
                     nearest = distance;

@@ -83,7 +83,7 @@ namespace MCD200Report.ViewModel.Dialogs
                     {
                         _channel.Analytics.EnabledReportLimit = value;
                     }
-                    OnAnalyticsCheckedChecked();
+                    OnAnalyticsChecked();
                 }
                 // Only this node's Chosen is raised; other nodes, whose Enabled depends on the
                 // owner's switches, pick up changes through Refresh.
@@ -106,7 +106,7 @@ namespace MCD200Report.ViewModel.Dialogs
             }
         }
 
-        protected virtual void OnAnalyticsCheckedChecked()
+        protected virtual void OnAnalyticsChecked()
         {
             Messenger.Default.Send(new MessageVm(TypeSender.AnalyticsReport, TypeAction.Changed));
         }

@@ -26,7 +26,7 @@ namespace MCD200Report.ViewModel.Dialogs
         private readonly List<ChannelSetting> _channels;
         
         //Событие на сохранение настроек
-        public event EventHandler<EventArgs> SettingsChanged = (param0, param1) => { };
+        public event EventHandler<EventArgs> SettingsChanged = (sender, e) => { };
 
         public ReportSettingsAreaViewModel(ReportSetting settings, IEnumerable<ChannelSetting> channels)
         {

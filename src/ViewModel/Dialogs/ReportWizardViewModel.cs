@@ -97,7 +97,7 @@ namespace MCD200Report.ViewModel.Dialogs
 
         #region image
 
-        Bitmap CartImageSave
+        Bitmap ChartImageSave
         {
             get
             {
@@ -248,7 +248,7 @@ namespace MCD200Report.ViewModel.Dialogs
                 rpt.Fields["FieldGrLine"].Top = rpt.Fields["FieldGrLine"].Top + top;
                 rpt.Fields["FldGrValue"].Top = rpt.Fields["FldGrValue"].Top + top;
                 rpt.Fields["FldGrName"].Text = _project.Reporting.ChartName;
-                rpt.Fields["FldGrValue"].Picture = CartImageSave;
+                rpt.Fields["FldGrValue"].Picture = ChartImageSave;
                 // The returned top is the chart title's new top, which already holds the running
                 // top, plus a full 14000 band.
                 top = rpt.Fields["FldGrName"].Top;
@@ -324,7 +324,7 @@ namespace MCD200Report.ViewModel.Dialogs
                                 // Column widths are based on the template line: the number column
                                 // is 1000 narrower, and the start and end columns are each 500
                                 // wider.
-                                var larg = new double[] { line1.Width - 1000, line1.Width + 500, line1.Width + 500 };
+                                var widths = new double[] { line1.Width - 1000, line1.Width + 500, line1.Width + 500 };
                                 for (int i = 0; i < channel.OutOfRange.Ranges.Count; i++)
                                 {
                                     if (i > 0)
@@ -333,9 +333,9 @@ namespace MCD200Report.ViewModel.Dialogs
                                         // height, and later rows use the second line's.
                                         line1 = rpt.Fields["FldLogicLine2"];
                                     }
-                                    BuildFields(rpt.Fields, "LogickHead" + i + 0 + channel.FullName, "  " + channel.OutOfRange.Ranges[i].Number, top, line1.Left, larg[0], line1.Height, true, (Font)line1.Font, FieldAlignEnum.JustTop);
-                                    BuildFields(rpt.Fields, "LogickHead" + i + 1 + channel.FullName, "  " + channel.OutOfRange.Ranges[i].XLabelAtStart, top, line1.Left + larg[0], larg[1], line1.Height, true, (Font)line1.Font, FieldAlignEnum.JustTop);
-                                    BuildFields(rpt.Fields, "LogickHead" + i + 2 + channel.FullName, "  " + channel.OutOfRange.Ranges[i].XLabelAtEnd, top, line1.Left + larg[0] + larg[1], larg[2], line1.Height, true, (Font)line1.Font, FieldAlignEnum.JustTop);
+                                    BuildFields(rpt.Fields, "LogickHead" + i + 0 + channel.FullName, "  " + channel.OutOfRange.Ranges[i].Number, top, line1.Left, widths[0], line1.Height, true, (Font)line1.Font, FieldAlignEnum.JustTop);
+                                    BuildFields(rpt.Fields, "LogickHead" + i + 1 + channel.FullName, "  " + channel.OutOfRange.Ranges[i].XLabelAtStart, top, line1.Left + widths[0], widths[1], line1.Height, true, (Font)line1.Font, FieldAlignEnum.JustTop);
+                                    BuildFields(rpt.Fields, "LogickHead" + i + 2 + channel.FullName, "  " + channel.OutOfRange.Ranges[i].XLabelAtEnd, top, line1.Left + widths[0] + widths[1], widths[2], line1.Height, true, (Font)line1.Font, FieldAlignEnum.JustTop);
                                     top = top + line1.Height;
                                 }
 
@@ -355,40 +355,40 @@ namespace MCD200Report.ViewModel.Dialogs
         /// BuildTable but only for the first chosen channel, since all columns have the same number
         /// of rows. It returns 0 when no channel is shown.
         /// </summary>
-        private int Counter(C1Report rpt, double top, int Pages, bool fool)
+        private int Counter(C1Report rpt, double top, int Pages, bool allPages)
         {
-            int CharsCounter = 67;
-            int Counter = 0;
+            int rowsPerPage = 67;
+            int overflowPages = 0;
             if (!_project.Channels.SelectMany(ch => ch.SubChannels).Where(ch => ch.Chosen && ch.Visible).Any())
             {
                 return 0;
             }
             ChannelSetting channel = _project.Channels.SelectMany(ch => ch.SubChannels).Where(ch => ch.Chosen && ch.Visible).First();
             {
-                CharsCounter = TableChellsCount;
+                rowsPerPage = TableChellsCount;
                     int titleCounter = 0;    
-                    var valuess = GetChannelValues(channel);
+                    var values = GetChannelValues(channel);
 
                     // XMin and XMax are indexes into the list with gaps included, and both ends
                     // are included. They must lie inside GetChannelValues' result, or the indexer
                     // throws.
                     for (var j = (int)XMin; j <= XMax; j++)
                     {
-                        var valuee = valuess[j];
-                        if (!valuee.IsGap)
+                        var value = values[j];
+                        if (!value.IsGap)
                         {
                             titleCounter++;
                             // The first page holds TableChellsCount rows, and every later page
                             // holds 67. Because the check is "greater than", a page actually takes
                             // one more row than the limit before the counter goes up.
-                            if (titleCounter > CharsCounter)
+                            if (titleCounter > rowsPerPage)
                             {
-                                Counter++;
+                                overflowPages++;
                                 titleCounter = 0;
-                                CharsCounter = 67;
+                                rowsPerPage = 67;
                             }
 
-                            if (Counter > Pages && !fool)
+                            if (overflowPages > Pages && !allPages)
                             {
                                 break;
                             }
@@ -396,26 +396,26 @@ namespace MCD200Report.ViewModel.Dialogs
                     }
 
             }
-            return Counter;
+            return overflowPages;
         }
 
         /// <summary>
         /// Lays out the table with one row per non-gap reading and one column per channel. Time is
         /// shown only in the first channel's column set. Pages says which page index rows start at,
-        /// and fool set to true lays out every page instead of stopping after Pages.
+        /// and allPages set to true lays out every page instead of stopping after Pages.
         /// </summary>
-        private double BuildTable(C1Report rpt, double top,  int Pages, bool fool)
+        private double BuildTable(C1Report rpt, double top,  int Pages, bool allPages)
         {
             rpt.Fields["FieldTable"].Visible = _project.Reporting.GridEnabled;
-            int CharsCounter = 67;
+            int rowsPerPage = 67;
 
             top += rpt.Fields["FieldTable"].Top;
             var line1 = rpt.Fields["FieldTableLine1"];
             var line2 = rpt.Fields["FieldTableLine2"];
 
-            // The table title is only placed in the first pass (fool false). The later pass
+            // The table title is only placed in the first pass (allPages false). The later pass
             // appends rows without a new title.
-            if (!fool)
+            if (!allPages)
             {
                 rpt.Fields["FieldTable"].Text = _project.Reporting.GridName;
                 rpt.Fields["FieldTable"].Top = top;
@@ -431,16 +431,16 @@ namespace MCD200Report.ViewModel.Dialogs
             {
                 foreach (var channel in _project.Channels.SelectMany(ch => ch.SubChannels).Where(ch => ch.Chosen && ch.Visible))
                 {
-                    CharsCounter = TableChellsCount;
+                    rowsPerPage = TableChellsCount;
                     int titleCounter = 0;
                     int pageCounter = 0;
                     double titleTop = top;
-                    var valuess = GetChannelValues(channel);
+                    var values = GetChannelValues(channel);
 
                     for (var j = (int) XMin; j <= XMax; j++)
                     {
-                        var valuee = valuess[j];
-                        if (!valuee.IsGap)
+                        var value = values[j];
+                        if (!value.IsGap)
                         {
                             // Rows for pages before Pages are counted but not placed, so the
                             // second pass with Pages = 1 skips what the first pass already placed.
@@ -456,40 +456,40 @@ namespace MCD200Report.ViewModel.Dialogs
                                     }
                                     BuildFields(rpt.Fields, "FieldTableLine1A" + pageCounter + channel.FullName, "  " + channel.FullName, titleTop, left, line1.Width, line1.Height, true, (Font) line1.Font, FieldAlignEnum.JustTop);
                                     titleTop += line1.Height;
-                                    var date = (valuee.TimeStamp) != null ? ((DateTime)(valuee.TimeStamp)).ToString(Converters.AnnoLabelConverter.Mask) : "";
+                                    var date = (value.TimeStamp) != null ? ((DateTime)(value.TimeStamp)).ToString(Converters.AnnoLabelConverter.Mask) : "";
 
                                     if (chanCount == 0)
                                     {
                                         BuildFields(rpt.Fields, "FieldTableLine2" + pageCounter + channel.FullName + titleCounter, "  " + date, titleTop, line2.Left, line2.Width + gap, line2.Height, true, (Font)line2.Font, FieldAlignEnum.JustTop);
                                     }
-                                    BuildFields(rpt.Fields, "FieldTableLine2A" + pageCounter + channel.FullName + titleCounter, "  " + (valuee.IsError ? valuee.ErrorDescription : valuee.Value.ToString()), titleTop, left, line2.Width, line2.Height, true, (Font) line2.Font, FieldAlignEnum.JustTop);
+                                    BuildFields(rpt.Fields, "FieldTableLine2A" + pageCounter + channel.FullName + titleCounter, "  " + (value.IsError ? value.ErrorDescription : value.Value.ToString()), titleTop, left, line2.Width, line2.Height, true, (Font) line2.Font, FieldAlignEnum.JustTop);
                                     titleTop += line2.Height;
                                 }
                                 else
                                 {
-                                    var date = (valuee.TimeStamp) != null ? ((DateTime)(valuee.TimeStamp)).ToString(Converters.AnnoLabelConverter.Mask) : "";
+                                    var date = (value.TimeStamp) != null ? ((DateTime)(value.TimeStamp)).ToString(Converters.AnnoLabelConverter.Mask) : "";
                                     if (chanCount == 0)
                                     {
                                         BuildFields(rpt.Fields, "FieldTableLine2" + pageCounter + channel.FullName + titleCounter, "  " + date, titleTop, line2.Left, line2.Width + gap, line2.Height, true, (Font)line2.Font, FieldAlignEnum.JustTop);
                                     }
                                     BuildFields(rpt.Fields, "FieldTableLine2A" + pageCounter + channel.FullName + titleCounter, "  " + 
-                                        (valuee.IsError
-                                            ? valuee.ErrorDescription
-                                            : valuee.Value.ToString()), titleTop, left, line2.Width, line2.Height, true, (Font) line2.Font, FieldAlignEnum.JustTop);
+                                        (value.IsError
+                                            ? value.ErrorDescription
+                                            : value.Value.ToString()), titleTop, left, line2.Width, line2.Height, true, (Font) line2.Font, FieldAlignEnum.JustTop);
                                     titleTop += line2.Height;
                                 }
                             } 
                             titleCounter++;
                             // The page break works like the one in Counter: TableChellsCount rows
                             // on the first page, then 67 on each later page.
-                            if (titleCounter > CharsCounter)
+                            if (titleCounter > rowsPerPage)
                             {
                                 pageCounter++;
                                 titleCounter = 0;
-                                CharsCounter = 67;
+                                rowsPerPage = 67;
                             }
 
-                            if (pageCounter > Pages && !fool)
+                            if (pageCounter > Pages && !allPages)
                             {
                                 break;
                             }
@@ -500,8 +500,8 @@ namespace MCD200Report.ViewModel.Dialogs
                 }
                 // The "[Pages]" token in the footer is replaced only once. After that it no longer
                 // matches, so later counts do not update it.
-                var err = Counter(rpt, top, 1, true);
-                PageCounts = rpt.C1Document.Pages.Count + err;
+                var overflowPages = Counter(rpt, top, 1, true);
+                PageCounts = rpt.C1Document.Pages.Count + overflowPages;
                 rpt.Fields["Field3"].Text = rpt.Fields["Field3"].Text.Replace("[Pages]", PageCounts.ToString());
                 Visibles = true;
             }
@@ -520,33 +520,33 @@ namespace MCD200Report.ViewModel.Dialogs
         /// </summary>
         private List<ChannelValue> GetChannelValues(ChannelSetting channel)
         {
-            var _archives = _project.Archives.OrderBy(x => x.Date).ToList();
+            var archives = _project.Archives.OrderBy(x => x.Date).ToList();
 
             var differenceOfReadouts = new List<int> { 1 };
-            for (var i1 = 1; i1 < _archives.Count; i1++)
+            for (var i = 1; i < archives.Count; i++)
             {
-                var first = _archives[i1].Date;
-                var second = _archives[i1 - 1].Date;
+                var first = archives[i].Date;
+                var second = archives[i - 1].Date;
                 // Only whole days count: a difference under 24 hours gives 0 and adds no fillers.
                 int difOfReadouts = (first - second).Days;
                 differenceOfReadouts.Add(difOfReadouts);
             }
 
-            var valuess = new List<ChannelValue>();
-            for (var i1 = 0; i1 < _archives.Count; i1++)
+            var values = new List<ChannelValue>();
+            for (var i = 0; i < archives.Count; i++)
             {
-                if (differenceOfReadouts[i1] > 1)
+                if (differenceOfReadouts[i] > 1)
                 {
-                    int differenceOfPixels = differenceOfReadouts[i1] * GapWidth;
-                    for (int i2 = 0; i2 < differenceOfPixels; i2++)
+                    int differenceOfPixels = differenceOfReadouts[i] * GapWidth;
+                    for (int j = 0; j < differenceOfPixels; j++)
                     {
-                        valuess.Add(new ChannelValue { IsError = true, IsGap = true, Value = Single.NaN,TimeStamp = (DateTime?)null});
+                        values.Add(new ChannelValue { IsError = true, IsGap = true, Value = Single.NaN,TimeStamp = (DateTime?)null});
                     }
                 }
                 // Every archive must contain this channel's Guid, or First throws.
-                valuess.AddRange(_archives[i1].Channels.First(x => x.Guid == channel.Guid).Values);
+                values.AddRange(archives[i].Channels.First(x => x.Guid == channel.Guid).Values);
             }
-            return valuess;
+            return values;
         }
 
         private void FormatReport(C1Report rpt)
@@ -562,21 +562,21 @@ namespace MCD200Report.ViewModel.Dialogs
             top = BuildLimit(rpt, top);
            
             PageCounts = _rep.C1Document.Pages.Count;
-            // rrest is the distance to the next multiple of 14000. For example top 20000 gives
+            // rest is the distance to the next multiple of 14000. For example top 20000 gives
             // (1+1)*14000-20000 = 8000, and top 22000 gives 6000.
-            var rrest = ((int)(top / 14000) + 1) * 14000 - top;
-            if (rpt.Fields["FieldTable"].Top + rpt.Fields["FieldTable"].Height + rpt.Fields["FieldTableLine1"].Height + rpt.Fields["FieldTableLine2"].Height < rrest)
+            var rest = ((int)(top / 14000) + 1) * 14000 - top;
+            if (rpt.Fields["FieldTable"].Top + rpt.Fields["FieldTable"].Height + rpt.Fields["FieldTableLine1"].Height + rpt.Fields["FieldTableLine2"].Height < rest)
             {
                 // The number of rows that fit in the remaining space after the table title, less 3
                 // for the heading row and margin.
-                TableChellsCount = Convert.ToInt32((rrest - rpt.Fields["FieldTable"].Top - rpt.Fields["FieldTable"].Height) /
+                TableChellsCount = Convert.ToInt32((rest - rpt.Fields["FieldTable"].Top - rpt.Fields["FieldTable"].Height) /
                                                    rpt.Fields["FieldTableLine2"].Height) - 3;
             }
             else
             {
                 // When not even the title and one row fit, the table moves to the next band, where
                 // the rows that fit a whole band go on its first page.
-                top+=rrest;
+                top+=rest;
                 TableChellsCount = Convert.ToInt32((14000 - rpt.Fields["FieldTable"].Top - rpt.Fields["FieldTable"].Height) /
                                                    rpt.Fields["FieldTableLine2"].Height) - 3;
             }
