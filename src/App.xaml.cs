@@ -55,9 +55,7 @@ namespace MCD200Report
        
                 // The AppDomain handler sees unhandled exceptions from any thread. ThreadException
                 // fires only for exceptions on a Windows Forms UI thread.
-                AppDomain currentDomain;
-                currentDomain = AppDomain.CurrentDomain;
-                currentDomain.UnhandledException
+                AppDomain.CurrentDomain.UnhandledException
                     += GlobalUnhandledExceptionHandler;
                 System.Windows.Forms.Application.ThreadException
                     += GlobalThreadExceptionHandler;
@@ -95,8 +93,7 @@ namespace MCD200Report
         /// <param name="e"></param>
         private static void GlobalUnhandledExceptionHandler(object sender, UnhandledExceptionEventArgs e)
         {
-            Exception ex = null;
-            ex = (Exception)e.ExceptionObject;
+            var ex = (Exception)e.ExceptionObject;
             // A null InnerException adds nothing to the concatenated text.
             logger.Error(ex.Message + "\n" + ex.StackTrace + "\n" + ex.InnerException);
         }
@@ -108,8 +105,7 @@ namespace MCD200Report
         /// <param name="e"></param>
         private static void GlobalThreadExceptionHandler(object sender, ThreadExceptionEventArgs e)
         {
-            Exception ex = null;
-            ex = e.Exception;
+            var ex = e.Exception;
             logger.Error(ex.Message + "\n" + ex.StackTrace + "\n" + ex.InnerException);
         }
 

@@ -131,7 +131,7 @@ namespace MCD200Report.Service
                 var name = Path.GetFileNameWithoutExtension(filePath);
 
                 //get datetime from filename format = yyyy_MM_dd
-                var date = DateTime.ParseExact(name, "yyyy_MM_dd", CultureInfo.InvariantCulture); ;
+                var date = DateTime.ParseExact(name, "yyyy_MM_dd", CultureInfo.InvariantCulture);
 
                 //create new archive object
                 var arc = new Archive
@@ -351,7 +351,7 @@ namespace MCD200Report.Service
                     var isHeader = true;
                     var rowsExists = false;
                     var channelsCount = 0;
-                    var match = (Match)null;
+                    Match match = null;
                     var times = new List<DateTime>();
                     while ((line = sr.ReadLine()) != null)
                     {
@@ -485,7 +485,7 @@ namespace MCD200Report.Service
                     string line;
                     var isHeader = true;
                     var channelsCount = 0;
-                    var match = (Match)null;
+                    Match match = null;
                     var times = new List<DateTime>();
                     while ((line = sr.ReadLine()) != null)
                     {

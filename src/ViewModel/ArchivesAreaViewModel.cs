@@ -133,7 +133,7 @@ namespace MCD200Report.ViewModel
                     channel.Values = original.Values.Select(
                         v =>
                             {
-                                var value = new ChannelValue
+                                return new ChannelValue
                                 {
                                     ValueType = v.ValueType,
                                     Value = v.IsError || !v.Value.HasValue ? v.Value : ((int)v.Value.Value & (original.MaskValue.Value & (1 << order))) > 0 ? 1 : 0,
@@ -141,7 +141,6 @@ namespace MCD200Report.ViewModel
                                     IsError = v.IsError,
                                     ErrorCode = v.ErrorCode
                                 };
-                                return value;
                             }).ToList();
                 }
             }

@@ -766,8 +766,7 @@ namespace MCD200Report.ViewModel
                 {
                     // The preview always uses an unlimited run length, so every error run there is
                     // repaired.
-                    var p1 = ProcessChannelPreview(channel, ApplyAutocorrection(channelValues, int.MaxValue));
-                    dataSeriesPreview.Add(p1);
+                    dataSeriesPreview.Add(ProcessChannelPreview(channel, ApplyAutocorrection(channelValues, int.MaxValue)));
                 }
             }
             DataSeriesPreview = new ObservableCollectionEx<SeriesData>(dataSeriesPreview);
@@ -2464,8 +2463,7 @@ namespace MCD200Report.ViewModel
                 foreach (var channel in _project.Channels.SelectMany(ch => ch.SubChannels).Where(ch => ch.Chosen && ch.Visible))
                 {
                     var values = GetChannelValues(channel);
-                    var p1 = ProcessChannelPreview(channel, ApplyAutocorrection(values, int.MaxValue));
-                    dataSeriesPreview.Add(p1);
+                    dataSeriesPreview.Add(ProcessChannelPreview(channel, ApplyAutocorrection(values, int.MaxValue)));
                 }
                 DataSeriesPreview = new ObservableCollectionEx<SeriesData>(dataSeriesPreview);
                 if (DataSeriesPreview.Count > 0)
@@ -2499,8 +2497,7 @@ namespace MCD200Report.ViewModel
             foreach (var channel in _project.Channels.SelectMany(ch => ch.SubChannels).Where(ch => ch.Chosen && ch.Visible))
             {
                 var values = GetChannelValues(channel);
-                var p1 = ProcessChannelPreview(channel, ApplyAutocorrection(values, int.MaxValue));
-                dataSeriesPreview.Add(p1);
+                dataSeriesPreview.Add(ProcessChannelPreview(channel, ApplyAutocorrection(values, int.MaxValue)));
             }
             DataSeriesPreview = new ObservableCollectionEx<SeriesData>(dataSeriesPreview);
             if (DataSeriesPreview.Count > 0)

@@ -141,7 +141,7 @@ namespace MCD200Report.ViewModel
                 // rows; with no archives there are no rows to format.
                 var type = channels.Select(c => c.Type).FirstOrDefault();
 
-                var mask = type == typeof(float) ? (string)FloatMask : (string)IntMask;
+                var mask = type == typeof(float) ? FloatMask : IntMask;
 
                 var chWord = Resource.Channel.ToLower();
 
@@ -158,7 +158,7 @@ namespace MCD200Report.ViewModel
                         row[Resource.MessageTime] = xtime;
                         // Error cells show their description and not the number, so the column
                         // type stays String.
-                        row[name] = (String)(value.IsError ? value.ErrorDescription : value.Value.Value.ToString(mask));
+                        row[name] = value.IsError ? value.ErrorDescription : value.Value.Value.ToString(mask);
                     
                         j++; // index for next row
                     }

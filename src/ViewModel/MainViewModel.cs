@@ -122,7 +122,6 @@ namespace MCD200Report.ViewModel
             var aboutView = new AboutView();
             var aboutVm = new AboutViewModel();
             aboutView.DataContext = aboutVm;
-            var Langu = XmlLanguage.Empty;
             new WindowService().ShowDialogNoResize("График FENMEREX МСД200", aboutView, WindowStyle.SingleBorderWindow);
         }
 
@@ -911,7 +910,6 @@ namespace MCD200Report.ViewModel
                                     ChartArea.ChannelStyleChanged = true;
                                     ChartArea.ChannelAnalyticsChanged = true;
                                     ChartArea.Refresh();
-                                    System.Windows.Media.Color.FromArgb(255, 240, 240, 240);
                                 }
                                 PrjHasChanged = true;
                             }
@@ -1355,10 +1353,7 @@ namespace MCD200Report.ViewModel
 
                 if (CurrentProject != null)
                 {
-                    if (CurrentProject != null)
-                    {
-                        CurrentProject.BottomTab = new ExpanderSettings(IsExpandedAnalytics, _height);
-                    }
+                    CurrentProject.BottomTab = new ExpanderSettings(IsExpandedAnalytics, _height);
                 }
 
                 RaisePropertyChanged(() => IsExpandedAnalytics);

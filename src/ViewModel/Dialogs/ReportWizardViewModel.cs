@@ -135,8 +135,7 @@ namespace MCD200Report.ViewModel.Dialogs
                     // Any failure while rendering or reading the three images yields a blank
                     // bitmap of the chart's fixed size, so the report still lays out with an empty
                     // picture area.
-                    var bitMap = new Bitmap(875, 450);
-                    return bitMap;
+                    return new Bitmap(875, 450);
                 }
             }
         }
@@ -540,7 +539,7 @@ namespace MCD200Report.ViewModel.Dialogs
                     int differenceOfPixels = differenceOfReadouts[i] * GapWidth;
                     for (int j = 0; j < differenceOfPixels; j++)
                     {
-                        values.Add(new ChannelValue { IsError = true, IsGap = true, Value = Single.NaN,TimeStamp = (DateTime?)null});
+                        values.Add(new ChannelValue { IsError = true, IsGap = true, Value = Single.NaN,TimeStamp = null});
                     }
                 }
                 // Every archive must contain this channel's Guid, or First throws.

@@ -25,7 +25,7 @@ namespace MCD200Report.ViewModel.Utils
 			set
 			{
 				double res;
-				if ( String.IsNullOrEmpty( value ) || Double.TryParse( value.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out res ) )
+				if ( String.IsNullOrEmpty( value ) || Double.TryParse( value, NumberStyles.Float, CultureInfo.InvariantCulture, out res ) )
 				{
 					_min = value;
 				}
@@ -38,7 +38,7 @@ namespace MCD200Report.ViewModel.Utils
 			set
 			{
 				double res;
-				if ( String.IsNullOrEmpty( value ) || Double.TryParse( value.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out res ) )
+				if ( String.IsNullOrEmpty( value ) || Double.TryParse( value, NumberStyles.Float, CultureInfo.InvariantCulture, out res ) )
 				{
 					_max = value;
 				}
