@@ -104,7 +104,7 @@ namespace MCD200Report.Common
         public class Reporting
         {
             /// <summary>
-            /// A relative path, resolved against the current directory by whoever opens it.
+            /// A relative path; the report wizard resolves it against the application folder.
             /// </summary>
             public const string ReportTemplatePath = @"Report\MCD200ReportTemplate.xml";
             public const string ReportName = "MCD200Report";

@@ -3,13 +3,14 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
+using MCD200Report.Common;
 
 namespace MCD200Report.Model
 {
     public class ParserCsvHelper
     {        
-        private static readonly Regex ErrorValueRegex = new Regex(@"E\s+(0x[0-9a-fA-F]{2})", RegexOptions.Compiled | RegexOptions.Singleline);
-        private static readonly Regex SignatureRegex = new Regex(@"#[0-9a-fA-F]{32}#", RegexOptions.Compiled | RegexOptions.Singleline);
+        private static readonly Regex ErrorValueRegex = new Regex(AppConstants.ArchiveFile.ChannelErrorValueTemplate, RegexOptions.Compiled | RegexOptions.Singleline);
+        private static readonly Regex SignatureRegex = new Regex(AppConstants.ArchiveFile.DigitalSignatureTemplate, RegexOptions.Compiled | RegexOptions.Singleline);
 
         /// <summary>
         /// Expects exactly "yyyy_MM_dd" in the invariant culture, so "2015_03_07" gives 7 March
@@ -18,7 +19,7 @@ namespace MCD200Report.Model
         public static DateTime ParseFileName(string fileName)
         {
             CultureInfo culture = CultureInfo.InvariantCulture;                      
-            return DateTime.ParseExact(fileName, "yyyy_MM_dd", culture);           
+            return DateTime.ParseExact(fileName, AppConstants.ArchiveFile.FileNameMask, culture);           
         }
         
         /// <summary>
@@ -27,7 +28,7 @@ namespace MCD200Report.Model
         /// </summary>
         public static void ParseHeader(string line, IEnumerable<ChannelSetting> channels)
         {
-            List<string> chNames = line.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            List<string> chNames = line.Split(new[] { AppConstants.ArchiveFile.FileLineSplitLetter }, StringSplitOptions.RemoveEmptyEntries).ToList();
                         
             if (chNames.Count > 0)
             {
@@ -79,7 +80,7 @@ namespace MCD200Report.Model
         /// </summary>
         public static void ParseData(string line, DateTime dt, IEnumerable<ChannelData> channels)
         {
-            string[] data = line.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] data = line.Split(new[] { AppConstants.ArchiveFile.FileLineSplitLetter }, StringSplitOptions.RemoveEmptyEntries);
 
             if (data.Length == 0)
             {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Drawing;
+using MCD200Report.Common;
 
 namespace MCD200Report.Model
 {
@@ -21,7 +22,7 @@ namespace MCD200Report.Model
          // project's lifetime.
          Reporting = new ReportSetting();
          // The capacity of 64 only presizes the list; it does not cap the number of channels.
-         Channels = new List<ChannelSetting>(64);
+         Channels = new List<ChannelSetting>(AppConstants.ArchiveFile.MaxChannelsCount);
       }
 
       public ExpanderSettings LeftTab { get; set; }

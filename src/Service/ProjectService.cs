@@ -131,7 +131,7 @@ namespace MCD200Report.Service
                 var name = Path.GetFileNameWithoutExtension(filePath);
 
                 //get datetime from filename format = yyyy_MM_dd
-                var date = DateTime.ParseExact(name, "yyyy_MM_dd", CultureInfo.InvariantCulture);
+                var date = DateTime.ParseExact(name, AppConstants.ArchiveFile.FileNameMask, CultureInfo.InvariantCulture);
 
                 //create new archive object
                 var arc = new Archive
@@ -269,7 +269,7 @@ namespace MCD200Report.Service
                         {
                             if (newArc) //Серая серия только для ранее открытых архивов
                             {
-                                if (index < 6)
+                                if (index < AppConstants.GraphEditor.MaxVisibleChannelsCount)
                                 {
                                     ch.Series = AppConstants.GraphEditor.ChannelDefaultSeriesStyle[index];
                                 }
@@ -342,7 +342,7 @@ namespace MCD200Report.Service
             var name = Path.GetFileNameWithoutExtension(archive);
             var dateFile = ParserCsvHelper.ParseFileName(name);
             const RegexOptions opts = RegexOptions.Compiled | RegexOptions.Singleline;
-            var reGuid = new Regex("#[0-9a-fA-F]{32}#", opts);
+            var reGuid = new Regex(AppConstants.ArchiveFile.DigitalSignatureTemplate, opts);
 
             using (var fs = File.Open(archive, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 using (var sr = new StreamReader(fs, Encoding.GetEncoding(1251)))
@@ -362,7 +362,7 @@ namespace MCD200Report.Service
                         {
                             isHeader = false;
                             var ch = new List<String>();
-                            var parts = line.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
+                            var parts = line.Split(new[] { AppConstants.ArchiveFile.FileLineSplitLetter }, StringSplitOptions.RemoveEmptyEntries);
                             foreach (var part in parts)
                             {
                                 if (ch.Contains(part))
@@ -400,7 +400,7 @@ namespace MCD200Report.Service
                             rowsExists = true;
 
                             //CheckIfWrongData
-                            var parts = line.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
+                            var parts = line.Split(new[] { AppConstants.ArchiveFile.FileLineSplitLetter }, StringSplitOptions.RemoveEmptyEntries);
                             if (parts.Length == 0)
                             {
                                 throw new ApplicationException(
@@ -456,7 +456,7 @@ namespace MCD200Report.Service
                         {
                             isHeader = false;
                             var ch = new List<String>();
-                            var parts = line.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
+                            var parts = line.Split(new[] { AppConstants.ArchiveFile.FileLineSplitLetter }, StringSplitOptions.RemoveEmptyEntries);
                             foreach (var part in parts)
                             {
                                 if (ch.Contains(part))
@@ -477,7 +477,7 @@ namespace MCD200Report.Service
             var name = Path.GetFileNameWithoutExtension(archive);
             var dateFile = ParserCsvHelper.ParseFileName(name);
             const RegexOptions opts = RegexOptions.Compiled | RegexOptions.Singleline;
-            var reGuid = new Regex("#[0-9a-fA-F]{32}#", opts);
+            var reGuid = new Regex(AppConstants.ArchiveFile.DigitalSignatureTemplate, opts);
 
             using (var fs = File.Open(archive, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 using (var sr = new StreamReader(fs, Encoding.GetEncoding(1251)))
@@ -491,7 +491,7 @@ namespace MCD200Report.Service
                     {
                         if (isHeader)
                         {
-                            var ch = line.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                            var ch = line.Split(new[] { AppConstants.ArchiveFile.FileLineSplitLetter }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
                             channelsCount = ch.Count;
 
@@ -505,7 +505,7 @@ namespace MCD200Report.Service
                         }
                         else
                         {
-                            var parts = line.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
+                            var parts = line.Split(new[] { AppConstants.ArchiveFile.FileLineSplitLetter }, StringSplitOptions.RemoveEmptyEntries);
                             var parametersCount = parts.Length;
                             match = reGuid.Match(parts.Last());
                             if (match.Success)
@@ -538,7 +538,7 @@ namespace MCD200Report.Service
             DateTime result;
             // The file name must be a date in yyyy_MM_dd form, for example 2020_01_05.csv;
             // AddArchives relies on this when it parses the date.
-            if (!DateTime.TryParseExact(name, "yyyy_MM_dd", CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
+            if (!DateTime.TryParseExact(name, AppConstants.ArchiveFile.FileNameMask, CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
             {
                 throw new ApplicationException(string.Format(Resource.ArchiveValidationMessageInvalidFile, archive));
             }
@@ -551,11 +551,11 @@ namespace MCD200Report.Service
                 using (var sr = new StreamReader(fs, Encoding.GetEncoding(1251)))
                 {
                     var header = sr.ReadLine();
-                    var channels = header.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                    var channels = header.Split(new[] { AppConstants.ArchiveFile.FileLineSplitLetter }, StringSplitOptions.RemoveEmptyEntries).ToList();
                     if (channels.Count > 65)
                     {
                         const RegexOptions opts = RegexOptions.Compiled | RegexOptions.Singleline;
-                        var reGuid = new Regex("#[0-9a-fA-F]{32}#", opts);
+                        var reGuid = new Regex(AppConstants.ArchiveFile.DigitalSignatureTemplate, opts);
                         
                         var match = reGuid.Match(channels[65]);
                         if (!match.Success)
@@ -569,7 +569,7 @@ namespace MCD200Report.Service
         private void CheckHasSameChannels(Project project, string[] archives)
         {
             const RegexOptions opts = RegexOptions.Compiled | RegexOptions.Singleline;
-            var reGuid = new Regex("#[0-9a-fA-F]{32}#", opts);
+            var reGuid = new Regex(AppConstants.ArchiveFile.DigitalSignatureTemplate, opts);
 
             var channels = new List<string>();
             //в проекте уже есть каналы
@@ -590,7 +590,7 @@ namespace MCD200Report.Service
                 using (var sr = new StreamReader(fs, Encoding.GetEncoding(1251)))
                 {
                     var line = sr.ReadLine();
-                    var parts = line.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                    var parts = line.Split(new[] { AppConstants.ArchiveFile.FileLineSplitLetter }, StringSplitOptions.RemoveEmptyEntries).ToList();
 
                     if (j == 0 && !hasChannels)
                     {
@@ -650,7 +650,7 @@ namespace MCD200Report.Service
                         {
                             rowsExists = true;
 
-                            var parts = line.Split(new[] {";"}, StringSplitOptions.RemoveEmptyEntries);
+                            var parts = line.Split(new[] { AppConstants.ArchiveFile.FileLineSplitLetter }, StringSplitOptions.RemoveEmptyEntries);
                             if (parts.Length == 0)
                             {
                                 throw new ApplicationException(
@@ -686,7 +686,7 @@ namespace MCD200Report.Service
                         }
                         else
                         {
-                            var parts = line.Split(new[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
+                            var parts = line.Split(new[] { AppConstants.ArchiveFile.FileLineSplitLetter }, StringSplitOptions.RemoveEmptyEntries);
                             var markTime = dateFile.Add(TimeSpan.Parse(parts[0]));
 
                             if (times.Contains(markTime))
@@ -736,13 +736,13 @@ namespace MCD200Report.Service
                     // Channels are chosen and shown by default only for the first archive, and
                     // only when there are at most six sub-channels in total; otherwise all start
                     // hidden.
-                    subChannels[i].Chosen = subChannels.Count <= 6;
-                    subChannels[i].Visible = subChannels.Count <= 6;
+                    subChannels[i].Chosen = subChannels.Count <= AppConstants.GraphEditor.MaxVisibleChannelsCount;
+                    subChannels[i].Visible = subChannels.Count <= AppConstants.GraphEditor.MaxVisibleChannelsCount;
                 }
 
                 // The first six sub-channels use the default styles; the rest get a random opaque
                 // colour with a line width of 1. rand.Next(255) never returns 255.
-                if (i < 6)
+                if (i < AppConstants.GraphEditor.MaxVisibleChannelsCount)
                 {
                     subChannels[i].Series = AppConstants.GraphEditor.ChannelDefaultSeriesStyle[i];
                 }
@@ -882,7 +882,7 @@ namespace MCD200Report.Service
                 prj.LeftTab = new ExpanderSettings
                 {
                     IsExpanded = true,
-                    Width = new GridLength(200)
+                    Width = new GridLength(AppConstants.MainView.DEFAULT_LEFT_PANEL_WIDTH)
                 };
             }
             else
@@ -899,7 +899,7 @@ namespace MCD200Report.Service
                 prj.BottomTab = new ExpanderSettings
                 {
                     IsExpanded = false,
-                    Width = new GridLength(270)
+                    Width = new GridLength(AppConstants.MainView.DEFAULT_ANALYTICS_PANEL_HEIGHT)
                 };
             }
             else

@@ -261,7 +261,7 @@ namespace MCD200Report.ViewModel
 
                 // The style index starts at the number of project channels, so only the first six
                 // take default styles; the rest get random colours.
-                if (count < 6)
+                if (count < AppConstants.GraphEditor.MaxVisibleChannelsCount)
                 {
                     subchannel.Series = AppConstants.GraphEditor.ChannelDefaultSeriesStyle[count];
                 }

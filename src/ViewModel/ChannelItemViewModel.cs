@@ -5,6 +5,7 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
+using MCD200Report.Common;
 using MCD200Report.Model;
 using MCD200Report.Resources;
 using MCD200Report.ViewModel.Notification;
@@ -85,7 +86,7 @@ namespace MCD200Report.ViewModel
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 Messenger.Default.Send(new MessageVm(TypeSender.ChartArea, TypeAction.RenderStarted));
-                Thread.Sleep(350);
+                Thread.Sleep(AppConstants.Common.PROGRESS_DIALOG_DELAY);
                 // Chosen and Visible are both cleared before Remove is queued, so list handlers
                 // already see the channel deselected and hidden.
                 Channel.Chosen = false;
@@ -115,7 +116,7 @@ namespace MCD200Report.ViewModel
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
                 Messenger.Default.Send(new MessageVm(TypeSender.ChartArea, TypeAction.RenderStarted));
-                Thread.Sleep(350);
+                Thread.Sleep(AppConstants.Common.PROGRESS_DIALOG_DELAY);
                
                 Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                 {

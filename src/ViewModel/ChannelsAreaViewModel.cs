@@ -15,6 +15,7 @@ using Xceed.Wpf.Toolkit;
 using FlowDirection = System.Windows.FlowDirection;
 using KnownColor = System.Drawing.KnownColor;
 using Line = System.Windows.Shapes.Line;
+using MCD200Report.Common;
 using MCD200Report.Model;
 using MCD200Report.Resources;
 using MCD200Report.Service;
@@ -255,7 +256,7 @@ namespace MCD200Report.ViewModel
                     () =>
                     {
                         Messenger.Default.Send(new MessageVm(TypeSender.ChartArea, TypeAction.RenderStarted));
-                        Thread.Sleep(350);
+                        Thread.Sleep(AppConstants.Common.PROGRESS_DIALOG_DELAY);
                         Application.Current.Dispatcher.BeginInvoke(
                        new Action(
                            () =>
@@ -322,7 +323,7 @@ namespace MCD200Report.ViewModel
                     () =>
                     {
                         Messenger.Default.Send(new MessageVm(TypeSender.ChartArea, TypeAction.RenderStarted));
-                        Thread.Sleep(350);
+                        Thread.Sleep(AppConstants.Common.PROGRESS_DIALOG_DELAY);
                         Application.Current.Dispatcher.BeginInvoke(
                             new Action(
                                 () =>
@@ -345,7 +346,7 @@ namespace MCD200Report.ViewModel
                     () =>
                     {
                         Messenger.Default.Send(new MessageVm(TypeSender.ChartArea, TypeAction.RenderStarted));
-                        Thread.Sleep(350);
+                        Thread.Sleep(AppConstants.Common.PROGRESS_DIALOG_DELAY);
                         Application.Current.Dispatcher.BeginInvoke(
                             new Action(
                                 () =>
@@ -455,7 +456,7 @@ namespace MCD200Report.ViewModel
             // At most six sub-channels can be chosen. Adding is also disabled when every
             // sub-channel is already chosen, and when there are no sub-channels at all (0 == 0).
             int countChosen = _project.Channels.SelectMany(ch => ch.SubChannels).Count(e => e.Chosen);
-            if(countChosen < 6)
+            if(countChosen < AppConstants.GraphEditor.MaxVisibleChannelsCount)
                 return countChosen != _project.Channels.SelectMany(ch => ch.SubChannels).Count();
             else
                 return false;
@@ -497,7 +498,7 @@ namespace MCD200Report.ViewModel
                         if (result == true)
                         {
                             // The 350 ms pause comes before the changes are applied.
-                            Thread.Sleep(350);
+                            Thread.Sleep(AppConstants.Common.PROGRESS_DIALOG_DELAY);
                             foreach (ChannelSetting ch in channelsAll)
                             {
                                  // Invoke blocks this background task until the dispatcher has

@@ -9,6 +9,7 @@ using System.Windows.Media;
 using C1.WPF.C1Chart;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
+using MCD200Report.Common;
 using MCD200Report.Model;
 using MCD200Report.Resources;
 using MCD200Report.Service;
@@ -179,11 +180,11 @@ namespace MCD200Report.ViewModel
             UpdateGapOnMainGraph();
         }
 
-        private Point[] _selectedDataPoint = new Point[6];
+        private Point[] _selectedDataPoint = new Point[AppConstants.GraphEditor.MaxVisibleChannelsCount];
 
-        private string[] _markerText = new string[6];
+        private string[] _markerText = new string[AppConstants.GraphEditor.MaxVisibleChannelsCount];
 
-        private bool[] _markerVisibility = new bool[6];
+        private bool[] _markerVisibility = new bool[AppConstants.GraphEditor.MaxVisibleChannelsCount];
 
         /// <summary>
         ///     Начальная дата графика.

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using GalaSoft.MvvmLight.Messaging;
+using MCD200Report.Common;
 using MCD200Report.Model;
 using MCD200Report.Service;
 using MCD200Report.ViewModel.Base;
@@ -27,7 +28,7 @@ namespace MCD200Report.ViewModel
 		private ChannelSetting _channel;
 
 		private string[] _timeMin, _timeMax, _min, _max;
-		private bool[] _visibleTab = new bool[6];
+		private bool[] _visibleTab = new bool[AppConstants.GraphEditor.MaxVisibleChannelsCount];
 		private int _channelIndex;
         private const string TimeMask = "HH:mm:ss";
         private const string FloatMask = "0.###";
@@ -137,10 +138,10 @@ namespace MCD200Report.ViewModel
 		private void UpdateChannel()
 		{
 			var idx = 0;
-			var timeMax = new string[6];
-			var timeMin = new string[6];
-			var min = new string[6];
-			var max = new string[6];
+			var timeMax = new string[AppConstants.GraphEditor.MaxVisibleChannelsCount];
+			var timeMin = new string[AppConstants.GraphEditor.MaxVisibleChannelsCount];
+			var min = new string[AppConstants.GraphEditor.MaxVisibleChannelsCount];
+			var max = new string[AppConstants.GraphEditor.MaxVisibleChannelsCount];
 			foreach (var ch in Channels)
 			{
 			    string format;
@@ -191,8 +192,8 @@ namespace MCD200Report.ViewModel
 			// The first joined index that the filter below keeps: a fractional bound rounds up,
 			// a negative one starts at 0.
 			var first = Math.Max(0, (int)Math.Ceiling(LeftBoundary));
-			var tabItemKanal = new string[6];
-			var visibleTab = new bool[6];
+			var tabItemKanal = new string[AppConstants.GraphEditor.MaxVisibleChannelsCount];
+			var visibleTab = new bool[AppConstants.GraphEditor.MaxVisibleChannelsCount];
 			foreach (var channel in Channels)
 			{
 			    // The index i counts across all archives concatenated for this channel, so the

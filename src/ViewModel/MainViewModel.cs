@@ -99,7 +99,7 @@ namespace MCD200Report.ViewModel
 
         private void AppHelp()
         {
-            string path = Path.Combine(AppEnviroment.ApplicationFolder, "Help", "MCD200REPORT.chm");
+            string path = Path.Combine(AppEnviroment.ApplicationFolder, "Help", AppConstants.HelpFileName);
             System.Windows.Forms.Help.ShowHelp(null, path);
         }
 
@@ -155,17 +155,17 @@ namespace MCD200Report.ViewModel
 
                 // The default layout is a left panel expanded at 200 and an analytics panel
                 // collapsed to its 23-pixel header, with 270 kept as its expanded height.
-                _panelWidth = new GridLength(200);
+                _panelWidth = new GridLength(AppConstants.MainView.DEFAULT_LEFT_PANEL_WIDTH);
                 _isExpandedPanel = true;
 
-                _width = new GridLength(200);
+                _width = new GridLength(AppConstants.MainView.DEFAULT_LEFT_PANEL_WIDTH);
                 CurrentProject.LeftTab = new ExpanderSettings(IsExpandedPanel, _width);
                 RaisePropertyChanged(() => IsExpandedPanel);
                 RaisePropertyChanged(() => PanelWidth);
 
                 _analyticsHeight = new GridLength(23);
                 _isExpandedAnalytics = false;
-                _height = new GridLength(270);
+                _height = new GridLength(AppConstants.MainView.DEFAULT_ANALYTICS_PANEL_HEIGHT);
                 CurrentProject.BottomTab = new ExpanderSettings(IsExpandedAnalytics, _height);
                 RaisePropertyChanged(() => IsExpandedAnalytics);
                 RaisePropertyChanged(() => AnalyticsHeight);
@@ -1031,7 +1031,7 @@ namespace MCD200Report.ViewModel
 
         #region Properties
 
-        private GridLength _panelWidth = new GridLength(200);
+        private GridLength _panelWidth = new GridLength(AppConstants.MainView.DEFAULT_LEFT_PANEL_WIDTH);
 
         public GridLength PanelWidth
         {

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
+using MCD200Report.Common;
 using MCD200Report.Model;
 using MCD200Report.UIService;
 
@@ -65,7 +66,7 @@ namespace MCD200Report.ViewModel.Dialogs
 			count += _added.Count();
 			// Unchosen items stay enabled while the total is under six and below the number of
 			// items; otherwise every unchosen item is disabled.
-			if (count < 6 && count < _channelsVm.SelectMany(ch => ch.Channels).Count() + _channelsVm.Count)
+			if (count < AppConstants.GraphEditor.MaxVisibleChannelsCount && count < _channelsVm.SelectMany(ch => ch.Channels).Count() + _channelsVm.Count)
 			{
 				foreach (ChannelTreeItemViewModel chvm in _channelsVm.Where(x => !x.IsChosen && !x.Enabled))
 				{

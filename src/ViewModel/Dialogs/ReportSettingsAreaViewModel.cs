@@ -6,6 +6,7 @@ using System.Windows.Input;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.CommandWpf;
 using GalaSoft.MvvmLight.Messaging;
+using MCD200Report.Common;
 using MCD200Report.Model;
 using MCD200Report.Resources;
 using MCD200Report.ViewModel.Base;
@@ -82,7 +83,7 @@ namespace MCD200Report.ViewModel.Dialogs
         {
             // At most 10 header rows. When the count reaches 10 the Add command reports that it
             // cannot run.
-            return _settings.Header.Count < 10;
+            return _settings.Header.Count < AppConstants.Reporting.MaxHeaderCount;
         }
 
         private void AddHeader()

@@ -81,8 +81,8 @@ namespace MCD200Report.ViewModel.Dialogs
         private C1Report GetReport()
         {
             _rep = new C1.C1Report.C1Report();
-            var path = Path.Combine(Common.AppEnviroment.ApplicationFolder, @"Report\MCD200ReportTemplate.xml");
-            _rep.Load(path, "MCD200Report");
+            var path = Path.Combine(Common.AppEnviroment.ApplicationFolder, Common.AppConstants.Reporting.ReportTemplatePath);
+            _rep.Load(path, Common.AppConstants.Reporting.ReportName);
             return _rep;
         }
 
